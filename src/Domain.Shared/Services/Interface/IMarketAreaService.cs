@@ -1,0 +1,9 @@
+using ZallaTor.Shared.Dtos;
+
+namespace ZallaTor.Blazor.Services.Interface
+{
+    public interface IMarketAreaService
+    {
+        Task<List<MarketAreaDto>> GetMarketAreaAsync();
+    }
+}

@@ -1,0 +1,121 @@
+#pragma warning disable BL0007
+using System.Net;
+using Microsoft.AspNetCore.Components;
+using ZallaTor.Blazor.Services.Interface;
+using ZallaTor.Shared.Dtos;
+
+using Extensions = ZallaTor.Shared.Extensions;
+
+namespace ZallaTor.Blazor.Pages.Portal.Components;
+public partial class UserListComponent : ComponentBase
+{
+    [Inject] private IUserService _userService { get; set; } = default!;
+    [Inject] private ZallaTor.Services.Interface.IAuthService _userAuthService { get; set; } = default!;
+    [Inject] private IMarketAreaService _marketAreaService { get; set; } = default!;
+
+    [Parameter] public List<UserDto> Users { get; set; } = [];
+
+    [Parameter] public List<Button> ActionButton { get; set; } = [];
+
+    private List<MarketAreaDto> marketArea { get; set; } = [];
+
+    private List<UserRoleDto> userRoles { get; set; } = [];
+
+    public class Button
+    {
+        public string Label { get; private set; } = string.Empty;
+        public string FwIcon { get; private set; } = string.Empty;
+        public string ActionId { get; private set; } = string.Empty;
+
+        public Button(string actionId)
+        {
+            ActionId = actionId;
+        }
+
+        public Button(string actionId, string label)
+        {
+            Label = label;
+            ActionId = actionId;
+        }
+
+        public Button(string actionId, string label, string icon)
+        {
+            Label = label;
+            FwIcon = icon;
+            ActionId = actionId;
+        }
+    }
+
+    #region Parameters
+
+    [Parameter]
+    public bool ShowAction { get; set; }
+
+    [Parameter] public bool ShowPhone { get; set; }
+
+    [Parameter] public bool ShowRegion { get; set; }
+
+    [Parameter] public EventCallback<(Button Button, UserDto user)> OnActionClick { get; set; }
+
+    #endregion
+
+    #region Actions
+
+    protected override async Task OnAfterRenderAsync(bool firstRender)
+    {
+        if (firstRender)
+        {
+            await LoadMarketArea();
+        }
+    }
+
+    private string GetRegionName(Guid roleId, Guid regionId, Guid marketId)
+    {
+        if (roleId == Guid.Parse("47d5c1bb-5d31-4211-bf79-f34d57a3ff2c"))
+        {
+            var regionName = marketArea.Where(x => x.Id == marketId).FirstOrDefault()?.Name;
+
+            return $"<span class='badge badge-subtle-secondary me-2'>{WebUtility.HtmlEncode(regionName)}</span>";
+        }
+
+        if (roleId == Guid.Parse("5e746774-70ff-4575-b731-1d7c498dc89a"))
+        {
+            return "-";
+        }
+
+        var region = marketArea.SelectMany(x => x.Regions)
+                                          .Where(x => x.Id == regionId)
+                                          .FirstOrDefault();
+        return region?.Name is { } name ? WebUtility.HtmlEncode(name) : "-";
+    }
+
+    private string GetRegionManagerName(Guid regionId)
+    {
+        var regionManager = Users.Where(x => x.RegionId == regionId && x.RoleId == Guid.Parse("6d3ed8cf-8164-49d6-94eb-d912a19a357b")).FirstOrDefault();
+
+        if (regionManager is not null)
+        {
+            return $"{regionManager.FirstName} {regionManager.LastName}";
+        }
+
+        return "-";
+    }
+
+    private async Task LoadMarketArea()
+    {
+        var response = await _marketAreaService.GetMarketAreaAsync();
+        var roleResponse = await _userAuthService.GetUserRoles();
+        if (response is not null)
+        {
+            marketArea = response;
+        }
+
+        if (roleResponse is not null)
+        {
+            userRoles = roleResponse;
+        }
+
+        StateHasChanged();
+    }
+    #endregion
+}

@@ -1,0 +1,9 @@
+using ZallaTor.Services.Interface;
+
+namespace ZallaTor.Blazor.Layout
+{
+    public partial class SignInLayout
+    {
+
+    }
+}

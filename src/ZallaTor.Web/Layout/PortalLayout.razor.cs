@@ -1,0 +1,44 @@
+using Microsoft.AspNetCore.Components;
+using ZallaTor.Shared.Dtos;
+using ZallaTor.Shared.Dtos.Engagement;
+using ZallaTor.Blazor.Services.EventAction;
+using ZallaTor.Blazor.Services.Interface;
+
+namespace ZallaTor.Blazor.Layout
+{
+    public partial class PortalLayout
+    {
+        [Inject] private EventPublisherService _eventPublisherService { get; set; }
+        [Inject] private IEngagementService _engagementService { get; set; }
+        [Inject] private IUserService _userService { get; set; }
+        public bool ToggleCollapse { get; set; }
+        private UserDto profile = new UserDto();
+        private EngagementStatisticDto engementStatistic = new EngagementStatisticDto();
+
+        protected override async Task OnInitializedAsync()
+        {
+
+            var data = await _userService.GetCurrentUser();
+            profile = data ?? new UserDto();
+            await GetEngagementStatistic();
+            _eventPublisherService.OnEngagementUpdated += OnEngagementEvent;
+
+        }
+
+        private async Task GetEngagementStatistic()
+        {
+            var statistic = await _engagementService.GetStatisticAsync();
+
+            engementStatistic = statistic ?? new EngagementStatisticDto();
+            StateHasChanged();
+        }
+
+        private async void OnEngagementEvent()
+        {
+            await this.InvokeAsync(() =>
+            {
+                return GetEngagementStatistic();
+            });
+        }
+    }
+}
