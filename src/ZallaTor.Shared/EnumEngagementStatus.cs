@@ -1,0 +1,8 @@
+namespace ZallaTor.Domain.Shared;
+
+public enum EnumEngagementStatus
+{
+    Pending,
+    Completed,
+    Suspended
+}
