@@ -1,25 +1,132 @@
 using Bunit;
-using ZallaTor.Blazor;
+using Microsoft.AspNetCore.Components;
 
 namespace ZallaTor.Tests;
 
+// J1-J5 and J17: signing in and out, the password pages, the profile panel and the portal layout.
 public class SignInTests : PortalTest
 {
+    private NavigationManager Nav => Services.GetRequiredService<NavigationManager>();
+
     [Fact]
     public void J1_SignIn_StoresTokenAndLandsOnDashboard_WrongPasswordShowsServerMessage()
     {
         var app = Open("/");
-        app.WaitForElement("input[type=email]");
-        app.Find("input[type=email]").Change("power@zallator.local");
+        app.WaitForElement("input[type=email]").Change("power@zallator.local");
         app.Find("input[type=password]").Change("wrong");
         app.Find("form").Submit();
         app.WaitForAssertion(() => Assert.Contains("danger: Invalid email address or password!", Notifications));
-        Assert.EndsWith("/", Services.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>().Uri);
+        Assert.Equal("http://localhost/", Nav.Uri);
 
         app.Find("input[type=password]").Change("Passw0rd!");
         app.Find("form").Submit();
-        app.WaitForAssertion(() => Assert.Contains("Paula Power", app.Markup), TimeSpan.FromSeconds(5));
+        app.WaitForAssertion(() => Assert.Contains("Paula Power</b> (PowerUser)", app.Markup));
+        Assert.Equal("http://localhost/launch/dashboard", Nav.Uri);
         Assert.Contains("Login successfull ... Welcome Paula", app.Markup);
         Assert.True(LocalStorage.ContainsKey("Token"));
+        Assert.Contains("\"FirstName\":\"Paula\"", LocalStorage["Profile"]);
+    }
+
+    [Fact]
+    public async Task J2_J3_ForgotPassword_SendsLink_ResetPasswordSetsNewOne()
+    {
+        var console = Console.Out;
+        var output = new StringWriter();
+        var app = Open("/ForgotPassword");
+        app.WaitForElement("input[type=email]").Change("not-an-email");
+        app.Find("button").Click();
+        Assert.Contains("danger: You have provided an invalid email address!", Notifications);
+
+        Console.SetOut(TextWriter.Synchronized(output));
+        try
+        {
+            app.Find("input[type=email]").Change("bd@zallator.local");
+            app.Find("button").Click();
+            app.WaitForAssertion(() => Assert.Contains("success: Reset password link has been sent to your email.", Notifications));
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        var token = output.ToString().Split("/account/resetpassword/")[1][..32];
+
+        Nav.NavigateTo("/account/resetpassword/not-a-token");
+        app.WaitForAssertion(() => Assert.Contains("danger: Invalid token or token has expired!", Notifications));
+
+        Nav.NavigateTo($"/account/resetpassword/{token}");
+        app.WaitForAssertion(() => Assert.Contains("bd@zallator.local", app.Find(".text-danger").TextContent));
+        app.FindAll("input[type=password]")[0].Change("NewPass1!");
+        app.FindAll("input[type=password]")[1].Change("NewPass2!");
+        app.Find("button").Click();
+        Assert.Contains("danger: New password and confirm password do not match!", Notifications);
+
+        app.FindAll("input[type=password]")[1].Change("NewPass1!");
+        app.Find("button").Click();
+        app.WaitForAssertion(() => Assert.Contains("success: Password has been successfully changed!", Notifications));
+        Assert.Equal("http://localhost/", Nav.Uri);
+        await SignIn("bd@zallator.local", "NewPass1!");
+    }
+
+    [Fact]
+    public async Task J4_SignOut_RemovesTokenAndGoesHome_DashboardSignedOutGoesHome()
+    {
+        await SignIn();
+        var app = Open("/launch/dashboard");
+        app.WaitForElement("a.dropdown-item:not([data-bs-toggle])").Click();
+        app.WaitForAssertion(() => Assert.Equal("http://localhost/", Nav.Uri));
+        Assert.False(LocalStorage.ContainsKey("Token"));
+
+        Nav.NavigateTo("/launch/dashboard");
+        app.WaitForAssertion(() => Assert.Equal("http://localhost/", Nav.Uri));
+    }
+
+    [Fact]
+    public async Task J5_Profile_ShowsUser_ChangePasswordChecksBothPasswords()
+    {
+        await SignIn("rsm@zallator.local");
+        var app = Open("/launch/dashboard");
+        app.WaitForAssertion(() => Assert.Equal("Rita Reyes RSM rsm@zallator.local",
+            string.Join(" ", app.Find("#edit-user-information .card-body").TextContent.Split(' ', '\r', '\n').Where(x => x.Length > 0))));
+
+        void Submit(params string[] values)
+        {
+            for (var i = 0; i < values.Length; i++)
+            {
+                app.FindAll("#edit-user-information fluent-text-field")[i].Change(values[i]);
+                app.WaitForAssertion(() => Assert.Equal(values[i], app.FindAll("#edit-user-information fluent-text-field")[i].GetAttribute("current-value")));
+            }
+            app.Find("#edit-user-information fluent-button").Click();
+        }
+
+        Submit("Passw0rd!", "Abc12345!", "Abc1234!");
+        Assert.Contains("danger: Your new passwords did not match!", Notifications);
+        Submit("NotMine", "Abc12345!", "Abc12345!");
+        app.WaitForAssertion(() => Assert.Contains("danger: Your current password is not correct!", Notifications));
+        Submit("Passw0rd!", "Abc12345!", "Abc12345!");
+        app.WaitForAssertion(() => Assert.Contains("success: Password was successfully changed!", Notifications));
+        await SignIn("rsm@zallator.local", "Abc12345!");
+    }
+
+    [Fact]
+    public async Task J17_Layout_SidebarReachesEveryPage_HamburgerCollapses_UnknownAddressIs404()
+    {
+        await SignIn();
+        var app = Open("/launch/dashboard");
+        var links = app.WaitForElements(".sidebar-item:not(.d-none) .sidebar-link").Select(x => x.GetAttribute("href")!).ToList();
+        var headings = new List<string>();
+        foreach (var link in links)
+        {
+            Nav.NavigateTo(link);
+            headings.Add(app.WaitForElement("main h3").TextContent.Trim());
+        }
+        Assert.Equal(["Dashboard", "Manage company", "Manage leads", "Manage Engagement", "Weekly report", "Monthly report", "Manage Users"], headings);
+
+        app.Find(".sidebar-toggle").Click();
+        app.WaitForAssertion(() => Assert.Contains("collapse", app.Find("#sidebar").ClassList));
+        app.Find(".sidebar-toggle").Click();
+        app.WaitForAssertion(() => Assert.DoesNotContain("collapse", app.Find("#sidebar").ClassList));
+
+        Nav.NavigateTo("/no/such/page");
+        app.WaitForAssertion(() => Assert.Equal("404", app.Find("h1").TextContent));
     }
 }
