@@ -20,6 +20,7 @@ public abstract class PortalTest : BunitContext
     {
         foreach (var placeholder in Services.Where(x => x.ImplementationType?.Name.StartsWith("Placeholder") == true).ToList())
             Services.Remove(placeholder);
+        DefaultWaitTimeout = TimeSpan.FromSeconds(5);
         JSInterop.Mode = JSRuntimeMode.Loose;
         JSInterop.AddInvocationHandler(new LocalStorageRead(LocalStorage));
         JSInterop.AddInvocationHandler(new LocalStorageWrite(LocalStorage));
@@ -36,10 +37,29 @@ public abstract class PortalTest : BunitContext
         LocalStorage["Token"] = response!.JwToken!;
     }
 
+    // Pages render again as their data arrives, so an event may aim at a handler of the render before: try it again.
+    protected static void Do(Action action)
+    {
+        for (var attempt = 1; ; attempt++)
+        {
+            try
+            {
+                action();
+                return;
+            }
+            catch (Bunit.Rendering.UnknownEventHandlerIdException) when (attempt < 20)
+            {
+                Thread.Sleep(50);
+            }
+        }
+    }
+
+    protected NavigationManager Nav => Services.GetRequiredService<NavigationManager>();
+
     // The whole app at an address, as the browser opens it.
     protected IRenderedComponent<App> Open(string address)
     {
-        Services.GetRequiredService<NavigationManager>().NavigateTo(address);
+        Nav.NavigateTo(address);
         return Render<App>();
     }
 

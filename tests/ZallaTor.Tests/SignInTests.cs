@@ -6,20 +6,18 @@ namespace ZallaTor.Tests;
 // J1-J5 and J17: signing in and out, the password pages, the profile panel and the portal layout.
 public class SignInTests : PortalTest
 {
-    private NavigationManager Nav => Services.GetRequiredService<NavigationManager>();
-
     [Fact]
     public void J1_SignIn_StoresTokenAndLandsOnDashboard_WrongPasswordShowsServerMessage()
     {
         var app = Open("/");
-        app.WaitForElement("input[type=email]").Change("power@zallator.local");
-        app.Find("input[type=password]").Change("wrong");
-        app.Find("form").Submit();
+        Do(() => app.WaitForElement("input[type=email]").Change("power@zallator.local"));
+        Do(() => app.Find("input[type=password]").Change("wrong"));
+        Do(() => app.Find("form").Submit());
         app.WaitForAssertion(() => Assert.Contains("danger: Invalid email address or password!", Notifications));
         Assert.Equal("http://localhost/", Nav.Uri);
 
-        app.Find("input[type=password]").Change("Passw0rd!");
-        app.Find("form").Submit();
+        Do(() => app.Find("input[type=password]").Change("Passw0rd!"));
+        Do(() => app.Find("form").Submit());
         app.WaitForAssertion(() => Assert.Contains("Paula Power</b> (PowerUser)", app.Markup));
         Assert.Equal("http://localhost/launch/dashboard", Nav.Uri);
         Assert.Contains("Login successfull ... Welcome Paula", app.Markup);
@@ -33,15 +31,15 @@ public class SignInTests : PortalTest
         var console = Console.Out;
         var output = new StringWriter();
         var app = Open("/ForgotPassword");
-        app.WaitForElement("input[type=email]").Change("not-an-email");
-        app.Find("button").Click();
-        Assert.Contains("danger: You have provided an invalid email address!", Notifications);
+        Do(() => app.WaitForElement("input[type=email]").Change("not-an-email"));
+        Do(() => app.Find("button").Click());
+        app.WaitForAssertion(() => Assert.Contains("danger: You have provided an invalid email address!", Notifications));
 
         Console.SetOut(TextWriter.Synchronized(output));
         try
         {
-            app.Find("input[type=email]").Change("bd@zallator.local");
-            app.Find("button").Click();
+            Do(() => app.Find("input[type=email]").Change("bd@zallator.local"));
+            Do(() => app.Find("button").Click());
             app.WaitForAssertion(() => Assert.Contains("success: Reset password link has been sent to your email.", Notifications));
         }
         finally
@@ -55,13 +53,13 @@ public class SignInTests : PortalTest
 
         Nav.NavigateTo($"/account/resetpassword/{token}");
         app.WaitForAssertion(() => Assert.Contains("bd@zallator.local", app.Find(".text-danger").TextContent));
-        app.FindAll("input[type=password]")[0].Change("NewPass1!");
-        app.FindAll("input[type=password]")[1].Change("NewPass2!");
-        app.Find("button").Click();
-        Assert.Contains("danger: New password and confirm password do not match!", Notifications);
+        Do(() => app.FindAll("input[type=password]")[0].Change("NewPass1!"));
+        Do(() => app.FindAll("input[type=password]")[1].Change("NewPass2!"));
+        Do(() => app.Find("button").Click());
+        app.WaitForAssertion(() => Assert.Contains("danger: New password and confirm password do not match!", Notifications));
 
-        app.FindAll("input[type=password]")[1].Change("NewPass1!");
-        app.Find("button").Click();
+        Do(() => app.FindAll("input[type=password]")[1].Change("NewPass1!"));
+        Do(() => app.Find("button").Click());
         app.WaitForAssertion(() => Assert.Contains("success: Password has been successfully changed!", Notifications));
         Assert.Equal("http://localhost/", Nav.Uri);
         await SignIn("bd@zallator.local", "NewPass1!");
@@ -72,7 +70,7 @@ public class SignInTests : PortalTest
     {
         await SignIn();
         var app = Open("/launch/dashboard");
-        app.WaitForElement("a.dropdown-item:not([data-bs-toggle])").Click();
+        Do(() => app.WaitForElement("a.dropdown-item:not([data-bs-toggle])").Click());
         app.WaitForAssertion(() => Assert.Equal("http://localhost/", Nav.Uri));
         Assert.False(LocalStorage.ContainsKey("Token"));
 
@@ -92,14 +90,14 @@ public class SignInTests : PortalTest
         {
             for (var i = 0; i < values.Length; i++)
             {
-                app.FindAll("#edit-user-information fluent-text-field")[i].Change(values[i]);
+                Do(() => app.FindAll("#edit-user-information fluent-text-field")[i].Change(values[i]));
                 app.WaitForAssertion(() => Assert.Equal(values[i], app.FindAll("#edit-user-information fluent-text-field")[i].GetAttribute("current-value")));
             }
-            app.Find("#edit-user-information fluent-button").Click();
+            Do(() => app.Find("#edit-user-information fluent-button").Click());
         }
 
         Submit("Passw0rd!", "Abc12345!", "Abc1234!");
-        Assert.Contains("danger: Your new passwords did not match!", Notifications);
+        app.WaitForAssertion(() => Assert.Contains("danger: Your new passwords did not match!", Notifications));
         Submit("NotMine", "Abc12345!", "Abc12345!");
         app.WaitForAssertion(() => Assert.Contains("danger: Your current password is not correct!", Notifications));
         Submit("Passw0rd!", "Abc12345!", "Abc12345!");
@@ -121,9 +119,9 @@ public class SignInTests : PortalTest
         }
         Assert.Equal(["Dashboard", "Manage company", "Manage leads", "Manage Engagement", "Weekly report", "Monthly report", "Manage Users"], headings);
 
-        app.Find(".sidebar-toggle").Click();
+        Do(() => app.Find(".sidebar-toggle").Click());
         app.WaitForAssertion(() => Assert.Contains("collapse", app.Find("#sidebar").ClassList));
-        app.Find(".sidebar-toggle").Click();
+        Do(() => app.Find(".sidebar-toggle").Click());
         app.WaitForAssertion(() => Assert.DoesNotContain("collapse", app.Find("#sidebar").ClassList));
 
         Nav.NavigateTo("/no/such/page");

@@ -126,7 +126,7 @@ public class CompanyPage : ComponentBase
         builder.OpenElement(41, "table");
         builder.AddAttribute(42, "class", "table table-sm table-striped table-hover");
         builder.OpenElement(43, "tbody");
-        foreach (var company in companies)
+        foreach (var company in companies.Where(x => x.Name.ToLower().Contains(searchKey.ToLower())))
         {
             builder.OpenElement(44, "tr");
             builder.SetKey(company.Id);

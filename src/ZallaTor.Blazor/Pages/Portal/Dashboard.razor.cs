@@ -311,7 +311,7 @@ public class Dashboard : ComponentBase
                 cardBuilder.OpenComponent<DxButton>(195);
                 cardBuilder.AddComponentParameter(196, "SizeMode", (SizeMode?)SizeMode.Small);
                 cardBuilder.AddComponentParameter(197, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, HideLeadDetail));
-                cardBuilder.AddAttribute(198, "ChildContent", (RenderFragment<RenderFragment>)(context => buttonBuilder =>
+                cardBuilder.AddAttribute(198, "ChildContent", (RenderFragment)(buttonBuilder =>
                 {
                     buttonBuilder.AddContent(199, "close view");
                 }));

@@ -33,7 +33,7 @@ namespace ZallaTor.Blazor.Pages.Portal.Components
         async void TimerElapsed_TickAsync(Object sender, EventArgs e)
         {
             DisposeTimer();
-            await OnSearch.InvokeAsync(SearchValue);
+            await InvokeAsync(() => OnSearch.InvokeAsync(SearchValue));
         }
         void DisposeTimer()
         {

@@ -221,8 +221,8 @@ namespace ZallaTor.Blazor.Pages.Portal.Components
             {
                 _selectedRegionId = MarketAreaData.Where(x => x.Id == Company.MarketAreaId).First().Regions.First().Id.ToString();
                 Company.RegionId = Guid.Parse(_selectedRegionId);
-                OnTerritoryChanged(string.Empty);
             }
+            OnTerritoryChanged(string.Empty);
 
             StateHasChanged();
         }
@@ -234,7 +234,7 @@ namespace ZallaTor.Blazor.Pages.Portal.Components
 
             if (!string.IsNullOrEmpty(_selectedRegionId) && string.IsNullOrEmpty(_selectedTerritoryId))
             {
-                _selectedTerritoryId = MarketAreaData.Where(x => x.Id == Company.MarketAreaId).First().Regions.First().Territories.First().Id.ToString();
+                _selectedTerritoryId = MarketAreaData.Where(x => x.Id == Company.MarketAreaId).First().Regions.First(x => x.Id == Company.RegionId).Territories.First().Id.ToString();
                 Company.TerritoryId = Guid.Parse(_selectedTerritoryId);
             }
 
