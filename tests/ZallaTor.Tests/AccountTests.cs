@@ -28,14 +28,14 @@ public class AccountTests : PortalTest
         Assert.Equal(dates.OrderByDescending(x => x), dates);
         Assert.Equal("Alice", app.Find("#world_map tbody tr td:nth-child(2)").TextContent);
 
-        Do(() => app.Find("button.btn-primary").Click());
+        await Do(() => app.Find("button.btn-primary").ClickAsync(new()));
         app.WaitForAssertion(() => Assert.Equal(6, app.FindAll("#world_map tbody tr").Count));
-        Do(() => app.Find("#world_map tbody tr button").Click());
+        await Do(() => app.Find("#world_map tbody tr button").ClickAsync(new()));
         app.WaitForAssertion(() => Assert.Equal(4, app.FindAll(".webAnalyticGrid tbody tr").Count));
         Assert.All(app.FindAll(".webAnalyticGrid tbody tr"), x => Assert.Contains("Alice Archer", x.TextContent));
         app.WaitForAssertion(() => Assert.Contains("Interested in the X200 line.", app.Find(".msg-context").TextContent));
 
-        Do(() => app.FindAll("button").Single(x => x.TextContent == "close view").Click());
+        await Do(() => app.FindAll("button").Single(x => x.TextContent == "close view").ClickAsync(new()));
         app.WaitForAssertion(() => Assert.Empty(app.FindAll(".webAnalyticGrid")));
     }
 
@@ -56,7 +56,7 @@ public class AccountTests : PortalTest
             ["a0000000-0000-0000-0000-000000000001", "b0000000-0000-0000-0000-000000000001", "c0000000-0000-0000-0000-000000000102"],
             Northwind().QuerySelectorAll("select").Select(x => x.GetAttribute("value"))));
 
-        Do(() => Northwind().QuerySelector("button")!.Click());
+        await Do(() => Northwind().QuerySelector("button")!.ClickAsync(new()));
         app.WaitForAssertion(() => Assert.Contains("success: Company profile was successfully mapped!", Notifications));
         app.WaitForAssertion(() => Assert.Contains("Unmapped Companies: 2 records", app.Markup));
         Assert.DoesNotContain("Northwind", app.Find(".card-body tbody").TextContent);
@@ -70,22 +70,22 @@ public class AccountTests : PortalTest
         app.WaitForAssertion(() => Assert.Equal(6, app.FindAll(".col-3 tbody tr").Count));
         Assert.Equal(["Adventure Works", "Northwind Traders", "Tailspin Toys"],
             app.FindAll(".col-3 tbody tr").Where(x => x.TextContent.Contains("Unmapped")).Select(x => x.QuerySelector("span")!.TextContent));
-        Do(() => app.Find(".col-3 input").Input("fab"));
+        await Do(() => app.Find(".col-3 input").InputAsync("fab"));
         app.WaitForAssertion(() => Assert.Equal(["Fabrikam Inc"], app.FindAll(".col-3 tbody tr span.text-dark").Select(x => x.TextContent)));
-        Do(() => app.Find(".col-3 input").Input(""));
+        await Do(() => app.Find(".col-3 input").InputAsync(""));
         app.WaitForAssertion(() => Assert.Equal(6, app.FindAll(".col-3 tbody tr").Count));
 
         Nav.NavigateTo($"launch/account/{Tailspin}");
         app.WaitForAssertion(() => Assert.Equal("Tailspin Toys", app.Find(".col-5 input").GetAttribute("value")));
         app.WaitForAssertion(() => Assert.Contains("Hugo", app.Find(".col .dxbl-grid tbody").TextContent));
         app.WaitForAssertion(() => Assert.NotEmpty(app.FindAll(".webAnalyticGrid tbody tr")));
-        Do(() => app.FindAll(".col-5 select")[0].Change("a0000000-0000-0000-0000-000000000002"));
+        await Do(() => app.FindAll(".col-5 select")[0].ChangeAsync("a0000000-0000-0000-0000-000000000002"));
         app.WaitForAssertion(() => Assert.Equal("b0000000-0000-0000-0000-000000000003", app.FindAll(".col-5 select")[1].GetAttribute("value")));
-        Do(() => app.FindAll(".col-5 select")[1].Change("b0000000-0000-0000-0000-000000000004"));
+        await Do(() => app.FindAll(".col-5 select")[1].ChangeAsync("b0000000-0000-0000-0000-000000000004"));
         app.WaitForAssertion(() => Assert.Equal("c0000000-0000-0000-0000-000000000401", app.FindAll(".col-5 select")[2].GetAttribute("value")));
         app.WaitForAssertion(() => Assert.Contains("Disable activity monitoring", app.Find(".col-5 label").TextContent));
-        Do(() => app.Find(".col-5 input[type=checkbox]").Change(true));
-        Do(() => app.Find(".col-5 button").Click());
+        await Do(() => app.Find(".col-5 input[type=checkbox]").ChangeAsync(true));
+        await Do(() => app.Find(".col-5 button").ClickAsync(new()));
         app.WaitForAssertion(() => Assert.Contains("success: Company profile was successfully mapped!", Notifications));
 
         var saved = (await Services.GetRequiredService<ICompanyService>().GetCompanys()).Single(x => x.Id == Guid.Parse(Tailspin));
@@ -100,13 +100,13 @@ public class AccountTests : PortalTest
         var app = Open($"/launch/account/{Contoso}");
         app.WaitForAssertion(() => Assert.Equal(["Rita Reyes rsm@zallator.local (555) 234-5678 Northeast"], app.FindAll(".col > div > table tbody tr").Select(Row)));
 
-        Do(() => app.Find("fluent-search").Input("zzz"));
+        await Do(() => app.Find("fluent-search").InputAsync("zzz"));
         app.WaitForAssertion(() => Assert.Contains("No record found", app.Markup));
-        Do(() => app.Find("fluent-search").Input("ben"));
+        await Do(() => app.Find("fluent-search").InputAsync("ben"));
         app.WaitForAssertion(() => Assert.Contains("bd@zallator.local", app.Find("fluent-popover, fluent-anchored-region").TextContent));
         Assert.DoesNotContain("rsm@zallator.local", app.Find("fluent-popover, fluent-anchored-region").TextContent);
 
-        Do(() => app.Find("fluent-popover a, fluent-anchored-region a").Click());
+        await Do(() => app.Find("fluent-popover a, fluent-anchored-region a").ClickAsync(new()));
         app.WaitForAssertion(() => Assert.Equal(["Rita Reyes", "Ben Dalton"], app.FindAll(".col > div > table tbody tr td:first-child").Select(x => x.TextContent.Trim())));
         await Task.Delay(600); // adding clears the search box, whose debounce timer runs once more
     }
@@ -117,12 +117,12 @@ public class AccountTests : PortalTest
         await SignIn();
         var app = Open("/launch/account/lead");
         app.WaitForAssertion(() => Assert.Equal(9, app.FindAll(".col-md-3 tbody tr").Count));
-        Do(() => app.Find(".col-md-3 input").Input("lit"));
+        await Do(() => app.Find(".col-md-3 input").InputAsync("lit"));
         app.WaitForAssertion(() => Assert.Equal(["Ivy Irwin"], app.FindAll(".col-md-3 tbody tr .text-black").Select(x => x.TextContent)));
-        Do(() => app.Find(".col-md-3 input").Input(""));
+        await Do(() => app.Find(".col-md-3 input").InputAsync(""));
         app.WaitForAssertion(() => Assert.Equal(9, app.FindAll(".col-md-3 tbody tr").Count));
 
-        Do(() => app.FindAll(".col-md-3 tbody td").Single(x => x.TextContent.Contains("Bruno")).Click());
+        await Do(() => app.FindAll(".col-md-3 tbody td").Single(x => x.TextContent.Contains("Bruno")).ClickAsync(new()));
         app.WaitForAssertion(() => Assert.Equal(3, app.FindAll(".webAnalyticGrid tbody tr").Count));
         var values = app.FindAll("fieldset input").Select(x => x.GetAttribute("value")).ToList();
         Assert.Equal(["Contoso Ltd", "United States", "US", "New York", "NY", "New York", "10001", "Bruno", "Banks", "bruno.banks@contoso.example"], values.Take(10));

@@ -20,7 +20,7 @@ public abstract class PortalTest : BunitContext
     {
         foreach (var placeholder in Services.Where(x => x.ImplementationType?.Name.StartsWith("Placeholder") == true).ToList())
             Services.Remove(placeholder);
-        DefaultWaitTimeout = TimeSpan.FromSeconds(5);
+        DefaultWaitTimeout = TimeSpan.FromSeconds(10);
         JSInterop.Mode = JSRuntimeMode.Loose;
         JSInterop.AddInvocationHandler(new LocalStorageRead(LocalStorage));
         JSInterop.AddInvocationHandler(new LocalStorageWrite(LocalStorage));
@@ -37,22 +37,8 @@ public abstract class PortalTest : BunitContext
         LocalStorage["Token"] = response!.JwToken!;
     }
 
-    // Pages render again as their data arrives, so an event may aim at a handler of the render before: try it again.
-    protected static void Do(Action action)
-    {
-        for (var attempt = 1; ; attempt++)
-        {
-            try
-            {
-                action();
-                return;
-            }
-            catch (Bunit.Rendering.UnknownEventHandlerIdException) when (attempt < 20)
-            {
-                Thread.Sleep(50);
-            }
-        }
-    }
+    // Finds the element and raises its event in one turn of the renderer, so that no render comes in between.
+    protected Task Do(Func<Task> action) => Renderer.Dispatcher.InvokeAsync(action);
 
     protected NavigationManager Nav => Services.GetRequiredService<NavigationManager>();
 

@@ -7,17 +7,17 @@ namespace ZallaTor.Tests;
 public class SignInTests : PortalTest
 {
     [Fact]
-    public void J1_SignIn_StoresTokenAndLandsOnDashboard_WrongPasswordShowsServerMessage()
+    public async Task J1_SignIn_StoresTokenAndLandsOnDashboard_WrongPasswordShowsServerMessage()
     {
         var app = Open("/");
-        Do(() => app.WaitForElement("input[type=email]").Change("power@zallator.local"));
-        Do(() => app.Find("input[type=password]").Change("wrong"));
-        Do(() => app.Find("form").Submit());
+        await Do(() => app.WaitForElement("input[type=email]").ChangeAsync("power@zallator.local"));
+        await Do(() => app.Find("input[type=password]").ChangeAsync("wrong"));
+        await Do(() => app.Find("form").SubmitAsync(EventArgs.Empty));
         app.WaitForAssertion(() => Assert.Contains("danger: Invalid email address or password!", Notifications));
         Assert.Equal("http://localhost/", Nav.Uri);
 
-        Do(() => app.Find("input[type=password]").Change("Passw0rd!"));
-        Do(() => app.Find("form").Submit());
+        await Do(() => app.Find("input[type=password]").ChangeAsync("Passw0rd!"));
+        await Do(() => app.Find("form").SubmitAsync(EventArgs.Empty));
         app.WaitForAssertion(() => Assert.Contains("Paula Power</b> (PowerUser)", app.Markup));
         Assert.Equal("http://localhost/launch/dashboard", Nav.Uri);
         Assert.Contains("Login successfull ... Welcome Paula", app.Markup);
@@ -31,15 +31,15 @@ public class SignInTests : PortalTest
         var console = Console.Out;
         var output = new StringWriter();
         var app = Open("/ForgotPassword");
-        Do(() => app.WaitForElement("input[type=email]").Change("not-an-email"));
-        Do(() => app.Find("button").Click());
+        await Do(() => app.WaitForElement("input[type=email]").ChangeAsync("not-an-email"));
+        await Do(() => app.Find("button").ClickAsync(new()));
         app.WaitForAssertion(() => Assert.Contains("danger: You have provided an invalid email address!", Notifications));
 
         Console.SetOut(TextWriter.Synchronized(output));
         try
         {
-            Do(() => app.Find("input[type=email]").Change("bd@zallator.local"));
-            Do(() => app.Find("button").Click());
+            await Do(() => app.Find("input[type=email]").ChangeAsync("bd@zallator.local"));
+            await Do(() => app.Find("button").ClickAsync(new()));
             app.WaitForAssertion(() => Assert.Contains("success: Reset password link has been sent to your email.", Notifications));
         }
         finally
@@ -53,13 +53,13 @@ public class SignInTests : PortalTest
 
         Nav.NavigateTo($"/account/resetpassword/{token}");
         app.WaitForAssertion(() => Assert.Contains("bd@zallator.local", app.Find(".text-danger").TextContent));
-        Do(() => app.FindAll("input[type=password]")[0].Change("NewPass1!"));
-        Do(() => app.FindAll("input[type=password]")[1].Change("NewPass2!"));
-        Do(() => app.Find("button").Click());
+        await Do(() => app.FindAll("input[type=password]")[0].ChangeAsync("NewPass1!"));
+        await Do(() => app.FindAll("input[type=password]")[1].ChangeAsync("NewPass2!"));
+        await Do(() => app.Find("button").ClickAsync(new()));
         app.WaitForAssertion(() => Assert.Contains("danger: New password and confirm password do not match!", Notifications));
 
-        Do(() => app.FindAll("input[type=password]")[1].Change("NewPass1!"));
-        Do(() => app.Find("button").Click());
+        await Do(() => app.FindAll("input[type=password]")[1].ChangeAsync("NewPass1!"));
+        await Do(() => app.Find("button").ClickAsync(new()));
         app.WaitForAssertion(() => Assert.Contains("success: Password has been successfully changed!", Notifications));
         Assert.Equal("http://localhost/", Nav.Uri);
         await SignIn("bd@zallator.local", "NewPass1!");
@@ -70,7 +70,7 @@ public class SignInTests : PortalTest
     {
         await SignIn();
         var app = Open("/launch/dashboard");
-        Do(() => app.WaitForElement("a.dropdown-item:not([data-bs-toggle])").Click());
+        await Do(() => app.WaitForElement("a.dropdown-item:not([data-bs-toggle])").ClickAsync(new()));
         app.WaitForAssertion(() => Assert.Equal("http://localhost/", Nav.Uri));
         Assert.False(LocalStorage.ContainsKey("Token"));
 
@@ -86,21 +86,21 @@ public class SignInTests : PortalTest
         app.WaitForAssertion(() => Assert.Equal("Rita Reyes RSM rsm@zallator.local",
             string.Join(" ", app.Find("#edit-user-information .card-body").TextContent.Split(' ', '\r', '\n').Where(x => x.Length > 0))));
 
-        void Submit(params string[] values)
+        async Task Submit(params string[] values)
         {
             for (var i = 0; i < values.Length; i++)
             {
-                Do(() => app.FindAll("#edit-user-information fluent-text-field")[i].Change(values[i]));
+                await Do(() => app.FindAll("#edit-user-information fluent-text-field")[i].ChangeAsync(values[i]));
                 app.WaitForAssertion(() => Assert.Equal(values[i], app.FindAll("#edit-user-information fluent-text-field")[i].GetAttribute("current-value")));
             }
-            Do(() => app.Find("#edit-user-information fluent-button").Click());
+            await Do(() => app.Find("#edit-user-information fluent-button").ClickAsync(new()));
         }
 
-        Submit("Passw0rd!", "Abc12345!", "Abc1234!");
+        await Submit("Passw0rd!", "Abc12345!", "Abc1234!");
         app.WaitForAssertion(() => Assert.Contains("danger: Your new passwords did not match!", Notifications));
-        Submit("NotMine", "Abc12345!", "Abc12345!");
+        await Submit("NotMine", "Abc12345!", "Abc12345!");
         app.WaitForAssertion(() => Assert.Contains("danger: Your current password is not correct!", Notifications));
-        Submit("Passw0rd!", "Abc12345!", "Abc12345!");
+        await Submit("Passw0rd!", "Abc12345!", "Abc12345!");
         app.WaitForAssertion(() => Assert.Contains("success: Password was successfully changed!", Notifications));
         await SignIn("rsm@zallator.local", "Abc12345!");
     }
@@ -119,9 +119,9 @@ public class SignInTests : PortalTest
         }
         Assert.Equal(["Dashboard", "Manage company", "Manage leads", "Manage Engagement", "Weekly report", "Monthly report", "Manage Users"], headings);
 
-        Do(() => app.Find(".sidebar-toggle").Click());
+        await Do(() => app.Find(".sidebar-toggle").ClickAsync(new()));
         app.WaitForAssertion(() => Assert.Contains("collapse", app.Find("#sidebar").ClassList));
-        Do(() => app.Find(".sidebar-toggle").Click());
+        await Do(() => app.Find(".sidebar-toggle").ClickAsync(new()));
         app.WaitForAssertion(() => Assert.DoesNotContain("collapse", app.Find("#sidebar").ClassList));
 
         Nav.NavigateTo("/no/such/page");
