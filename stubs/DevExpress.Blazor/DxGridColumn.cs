@@ -4,7 +4,7 @@ using Microsoft.AspNetCore.Components.Web;
 
 namespace DevExpress.Blazor;
 
-public abstract class DxGridColumn : ComponentBase, IDisposable
+public abstract class DxGridColumn : ComponentBase
 {
     [CascadingParameter] internal DxGrid Grid { get; set; } = default!;
     [Parameter] public string? Caption { get; set; }
@@ -19,8 +19,6 @@ public abstract class DxGridColumn : ComponentBase, IDisposable
     internal virtual string? TextOf(object item) => null;
 
     protected override void OnInitialized() => Grid.AddColumn(this);
-
-    public void Dispose() => Grid.RemoveColumn(this);
 }
 
 public class DxGridDataColumn : DxGridColumn
@@ -38,7 +36,7 @@ public class DxGridDataColumn : DxGridColumn
 
     internal override RenderFragment RenderCell(object item) => CellDisplayTemplate is null
         ? builder => builder.AddContent(0, TextOf(item))
-        : CellDisplayTemplate(new GridDataColumnCellDisplayTemplateContext { DataItem = item, Value = ValueOf(item) });
+        : CellDisplayTemplate(new GridDataColumnCellDisplayTemplateContext { Value = ValueOf(item) });
 }
 
 public class DxGridSelectionColumn : DxGridColumn

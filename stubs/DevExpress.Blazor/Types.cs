@@ -9,7 +9,6 @@ public interface IGrid
 
 public class GridDataColumnCellDisplayTemplateContext
 {
-    public object? DataItem { get; init; }
     public object? Value { get; init; }
 }
 
