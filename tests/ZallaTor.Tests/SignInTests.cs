@@ -30,12 +30,13 @@ public class SignInTests : PortalTest
     {
         var console = Console.Out;
         var output = new StringWriter();
+        var writer = TextWriter.Synchronized(output);
         var app = Open("/ForgotPassword");
         await Do(() => app.WaitForElement("input[type=email]").ChangeAsync("not-an-email"));
         await Do(() => app.Find("button").ClickAsync(new()));
         app.WaitForAssertion(() => Assert.Contains("danger: You have provided an invalid email address!", Notifications));
 
-        Console.SetOut(TextWriter.Synchronized(output));
+        Console.SetOut(writer);
         try
         {
             await Do(() => app.Find("input[type=email]").ChangeAsync("bd@zallator.local"));
@@ -46,7 +47,9 @@ public class SignInTests : PortalTest
         {
             Console.SetOut(console);
         }
-        var token = output.ToString().Split("/account/resetpassword/")[1][..32];
+        string text;
+        lock (writer) text = output.ToString(); // the console loggers of other tests may still write to it
+        var token = text.Split("/account/resetpassword/")[1][..32];
 
         Nav.NavigateTo("/account/resetpassword/not-a-token");
         app.WaitForAssertion(() => Assert.Contains("danger: Invalid token or token has expired!", Notifications));
