@@ -67,6 +67,24 @@ public class ReportAndUserTests : PortalTest
             app.WaitForAssertion(() => value = app.FindAll(".col-xl-4 fluent-select")[select].QuerySelectorAll("fluent-option").Single(x => x.TextContent.Trim() == option).GetAttribute("value"));
             await Do(() => app.FindAll(".col-xl-4 fluent-select")[select].ChangeAsync(value));
         }
+        string Shown(int select) => app.FindAll(".col-xl-4 fluent-select")[select].QuerySelector("fluent-option[aria-selected=true]")?.TextContent.Trim() ?? "";
+        string Options(int select) => string.Join(",", app.FindAll(".col-xl-4 fluent-select")[select].QuerySelectorAll("fluent-option").Select(x => x.TextContent.Trim()));
+        async Task Fill(string first, string last, string email)
+        {
+            await Do(() => app.Find("#inputFirstName").ChangeAsync(first));
+            await Do(() => app.Find("#inputLastName").ChangeAsync(last));
+            await Do(() => app.Find("#inputEmail4").ChangeAsync(email));
+        }
+        var users = Services.GetRequiredService<IUserService>();
+
+        app.WaitForAssertion(() => Assert.Equal(("Admin", "East"), (Shown(0), Shown(1))));
+        Assert.Equal("User Role,Market Area,First name,Last name,Email,Phone Number", Labels());
+        await Fill("Ada", "Alder", "ada@zallator.local");
+        await Do(() => app.Find(".col-xl-4 form").SubmitAsync(EventArgs.Empty));
+        app.WaitForAssertion(() => Assert.Equal("Update Profile", app.Find(".col-xl-4 button[type=submit]").TextContent.Trim()));
+        var ada = (await users.GetUsers()).Single(x => x.FirstName == "Ada");
+        Assert.Equal(("Admin", "a0000000-0000-0000-0000-000000000001"), (ada.RoleName, ada.MarketAreaId.ToString()));
+        await Do(() => app.FindAll(".col-xl-4 button").Single(x => x.TextContent == "New User").ClickAsync(new()));
 
         await Pick(0, "BD");
         app.WaitForAssertion(() => Assert.Equal("User Role,Market Area,First name,Last name,Email,Phone Number", Labels()));
@@ -74,6 +92,12 @@ public class ReportAndUserTests : PortalTest
         app.WaitForAssertion(() => Assert.Equal("User Role,First name,Last name,Email,Phone Number", Labels()));
         await Pick(0, "Reseller");
         app.WaitForAssertion(() => Assert.Contains("Region,Regional Territories", Labels()));
+        Assert.Equal(("Northeast,Southeast", "Northeast", "101,102"), (Options(2), Shown(2), Options(3)));
+        await Do(() => app.FindAll(".col-xl-4 button").Single(x => x.TextContent == "Add Territory").ClickAsync(new()));
+        string Zips() => string.Join(",", app.FindAll(".col-xl-4 fieldset tbody tr").Select(x => string.Join(" ", x.QuerySelectorAll("td").Take(3).Select(td => td.TextContent))));
+        app.WaitForAssertion(() => Assert.Equal("101 10000 14999,101 07000 08999", Zips()));
+        await Do(() => app.Find(".col-xl-4 fieldset tbody tr a").ClickAsync(new()));
+        await Do(() => app.Find(".col-xl-4 fieldset tbody tr a").ClickAsync(new()));
         await Pick(1, "West");
         await Pick(2, "Pacific");
         await Pick(3, "302");
@@ -84,22 +108,23 @@ public class ReportAndUserTests : PortalTest
         await Do(() => app.Find(".col-xl-4 fieldset tbody tr a").ClickAsync(new()));
         app.WaitForAssertion(() => Assert.Equal(["301"], app.FindAll(".col-xl-4 fieldset tbody tr td:first-child").Select(x => x.TextContent)));
 
-        await Do(() => app.Find("#inputFirstName").ChangeAsync("Nora"));
-        await Do(() => app.Find("#inputLastName").ChangeAsync("North"));
-        await Do(() => app.Find("#inputEmail4").ChangeAsync("nora@zallator.local"));
+        await Fill("Nora", "North", "nora@zallator.local");
         await Do(() => app.Find("#inputPhone").ChangeAsync("5559876543"));
         await Do(() => app.Find(".col-xl-4 form").SubmitAsync(EventArgs.Empty));
         app.WaitForAssertion(() => Assert.Contains("Profile was successfully saved!", app.Markup));
         app.WaitForAssertion(() => Assert.Equal(["Nora North", "nora@zallator.local", "(555) 987-6543", "Pacific"], Row("Nora")[..4]));
-        var nora = (await Services.GetRequiredService<IUserService>().GetUsers()).Single(x => x.FirstName == "Nora");
+        var nora = (await users.GetUsers()).Single(x => x.FirstName == "Nora");
         Assert.Equal(("Reseller", "90000", "93599"), (nora.RoleName, nora.UserTerritories.Single().ZipFrom, nora.UserTerritories.Single().ZipThru));
 
-        await Do(() => app.FindAll("#datatables-reponsive tbody tr").Single(x => x.TextContent.Contains("Rita")).QuerySelector("a")!.ClickAsync(new()));
-        app.WaitForAssertion(() => Assert.Equal("rsm@zallator.local", app.Find("#inputEmail4").GetAttribute("value")));
-        Assert.Equal("User Role,Market Area,First name,Last name,Email,Phone Number,Region", Labels());
-        await Do(() => app.Find("#inputLastName").ChangeAsync("Reyes-Smith"));
+        await Do(() => app.FindAll("#datatables-reponsive tbody tr").Single(x => x.TextContent.Contains("Rex")).QuerySelector("a")!.ClickAsync(new()));
+        app.WaitForAssertion(() => Assert.Equal("reseller@zallator.local", app.Find("#inputEmail4").GetAttribute("value")));
+        Assert.Equal(("Reseller", "West", "Pacific"), (Shown(0), Shown(1), Shown(2)));
+        await Do(() => app.Find("#inputLastName").ChangeAsync("Rowe-Smith"));
         Assert.Equal("Update Profile", app.Find(".col-xl-4 button[type=submit]").TextContent.Trim());
         await Do(() => app.Find(".col-xl-4 form").SubmitAsync(EventArgs.Empty));
-        app.WaitForAssertion(() => Assert.Equal(["Rita Reyes-Smith", "rsm@zallator.local", "(555) 234-5678", "Northeast"], Row("Rita")[..4]));
+        app.WaitForAssertion(() => Assert.Equal(["Rex Rowe-Smith", "reseller@zallator.local", "(555) 678-9012", "Pacific"], Row("Rex")[..4]));
+        var rex = (await users.GetUsers()).Single(x => x.FirstName == "Rex");
+        Assert.Equal(("Reseller", "a0000000-0000-0000-0000-000000000002", "b0000000-0000-0000-0000-000000000003", "301"),
+            (rex.RoleName, rex.MarketAreaId.ToString(), rex.RegionId.ToString(), rex.UserTerritories.Single().TerritoryName));
     }
 }

@@ -77,18 +77,22 @@ namespace ZallaTor.Blazor.Pages.Portal.ManageUserComponents
         {
             model.RoleId = UserRoles.Count == 0 ? Guid.Empty : UserRoles.First().Id;
             model.MarketAreaId = MarketArea.Count == 0 ? Guid.Empty : MarketArea.First().Id;
+            _selectedRoleId = model.RoleId.ToString();
+            _selectedMarketArea = model.MarketAreaId.ToString();
             
             OnUserRoleChanged();
+            OnMarketAreaChanged();
+            _selectedRegionId = model.RegionId.ToString();
             await Task.CompletedTask;
         }
         public void EditUser(UserDto user)
         {
             model = user.DeepCopy();
             _selectedMarketArea = model.MarketAreaId.ToString();
+            _selectedRegionId = model.RegionId.ToString();
             OnMarketAreaChanged();
 
             _selectedRoleId = model.RoleId.ToString();
-            _selectedRegionId = model.RegionId.ToString();
 
             OnUserRoleChanged();
             OnUserRegionChanged();
