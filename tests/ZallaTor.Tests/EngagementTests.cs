@@ -78,6 +78,7 @@ public class EngagementTests : PortalTest
         app.WaitForAssertion(() => Assert.Contains("No comment available", app.Markup));
         await Do(() => app.Find(".input-container-box fluent-button").ClickAsync(new()));
         app.WaitForAssertion(() => Assert.Contains("danger: Empty comment not allowed", Notifications));
+        app.WaitForAssertion(() => Assert.Empty(app.FindAll(".input-container-box ~ .fluent-overlay")));
         await Do(() => app.Find(".input-container-box fluent-text-area").ChangeAsync("Customer called back"));
         app.WaitForAssertion(() => Assert.Equal("Customer called back", app.Find(".input-container-box fluent-text-area").GetAttribute("current-value")));
         await Do(() => app.Find(".input-container-box fluent-button").ClickAsync(new()));
