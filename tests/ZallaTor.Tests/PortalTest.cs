@@ -15,6 +15,8 @@ public abstract class PortalTest : BunitContext
 {
     private readonly WebApplicationFactory<global::Program> _api = new();
     protected readonly Dictionary<string, string> LocalStorage = new();
+    protected const string NoServer = "The server cannot be reached.";
+    protected bool Offline; // set by a test: every call to the API then fails as when the server is down
 
     protected PortalTest()
     {
@@ -24,7 +26,7 @@ public abstract class PortalTest : BunitContext
         JSInterop.Mode = JSRuntimeMode.Loose;
         JSInterop.AddInvocationHandler(new LocalStorageRead(LocalStorage));
         JSInterop.AddInvocationHandler(new LocalStorageWrite(LocalStorage));
-        Services.AddScoped(_ => _api.CreateDefaultClient(new Uri("http://localhost/api/")));
+        Services.AddScoped(_ => _api.CreateDefaultClient(new Uri("http://localhost/api/"), new Unreachable(() => Offline)));
         ZallaTor.Blazor.Program.AddServices(Services);
     }
 
@@ -53,6 +55,12 @@ public abstract class PortalTest : BunitContext
     {
         base.Dispose(disposing);
         if (disposing) _api.Dispose();
+    }
+
+    private sealed class Unreachable(Func<bool> offline) : DelegatingHandler
+    {
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) =>
+            offline() ? throw new HttpRequestException(NoServer) : base.SendAsync(request, cancellationToken);
     }
 
     private sealed class LocalStorageRead(Dictionary<string, string> items)

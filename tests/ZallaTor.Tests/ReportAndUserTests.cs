@@ -80,6 +80,10 @@ public class ReportAndUserTests : PortalTest
         app.WaitForAssertion(() => Assert.Equal(("Admin", "East"), (Shown(0), Shown(1))));
         Assert.Equal("User Role,Market Area,First name,Last name,Email,Phone Number", Labels());
         await Fill("Ada", "Alder", "ada@zallator.local");
+        Offline = true;
+        await Do(() => app.Find(".col-xl-4 form").SubmitAsync(EventArgs.Empty));
+        app.WaitForAssertion(() => Assert.Contains(NoServer, app.Markup));
+        Offline = false;
         await Do(() => app.Find(".col-xl-4 form").SubmitAsync(EventArgs.Empty));
         app.WaitForAssertion(() => Assert.Equal("Update Profile", app.Find(".col-xl-4 button[type=submit]").TextContent.Trim()));
         var ada = (await users.GetUsers()).Single(x => x.FirstName == "Ada");

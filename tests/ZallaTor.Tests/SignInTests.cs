@@ -12,6 +12,10 @@ public class SignInTests : PortalTest
         var app = Open("/");
         await Do(() => app.WaitForElement("input[type=email]").ChangeAsync("power@zallator.local"));
         await Do(() => app.Find("input[type=password]").ChangeAsync("wrong"));
+        Offline = true;
+        await Do(() => app.Find("form").SubmitAsync(EventArgs.Empty));
+        app.WaitForAssertion(() => Assert.Contains(NoServer, app.Markup));
+        Offline = false;
         await Do(() => app.Find("form").SubmitAsync(EventArgs.Empty));
         app.WaitForAssertion(() => Assert.Contains("danger: Invalid email address or password!", Notifications));
         Assert.Equal("http://localhost/", Nav.Uri);
@@ -101,6 +105,10 @@ public class SignInTests : PortalTest
 
         await Submit("Passw0rd!", "Abc12345!", "Abc1234!");
         app.WaitForAssertion(() => Assert.Contains("danger: Your new passwords did not match!", Notifications));
+        Offline = true;
+        await Submit("Passw0rd!", "Abc12345!", "Abc12345!");
+        app.WaitForAssertion(() => Assert.Contains($"danger: {NoServer}", Notifications));
+        Offline = false;
         await Submit("NotMine", "Abc12345!", "Abc12345!");
         app.WaitForAssertion(() => Assert.Contains("danger: Your current password is not correct!", Notifications));
         await Submit("Passw0rd!", "Abc12345!", "Abc12345!");

@@ -140,6 +140,7 @@ namespace ZallaTor.Blazor.Pages.Portal.ManageUserComponents
             model.MarketAreaId = string.IsNullOrEmpty(_selectedMarketArea) ? Guid.Empty : Guid.Parse(_selectedMarketArea);
 
             PopulateRegion();
+            if (!regions.Any(x => x.Id.ToString() == _selectedRegionId)) _selectedRegionId = model.RegionId.ToString();
             StateHasChanged();
         }
 
@@ -180,7 +181,7 @@ namespace ZallaTor.Blazor.Pages.Portal.ManageUserComponents
         private void PopulateTerritory()
         {
             var list = MarketArea
-                    .Where(x => x.Id == model.MarketAreaId).First().Regions
+                    .Where(x => x.Id == model.MarketAreaId).FirstOrDefault()?.Regions
                     .Where(x => x.Id == model.RegionId).FirstOrDefault()?.Territories;
 
             territories = (list ?? new()).OrderBy(x => x.Code).ToList();
@@ -197,7 +198,7 @@ namespace ZallaTor.Blazor.Pages.Portal.ManageUserComponents
 
         private void AddTerritoryZipCode()
         {
-            var territory = this.territories.Where(x => x.Id == model.TerritoryId).First().Code.ToString();
+            var territory = this.territories.Where(x => x.Id == model.TerritoryId).FirstOrDefault()?.Code.ToString();
             foreach (var zipcode in zipCodes)
             {
                 if (!model.UserTerritories.Any(x => x.TerritoryZipcodeId == zipcode.Id))
@@ -229,8 +230,9 @@ namespace ZallaTor.Blazor.Pages.Portal.ManageUserComponents
                 await OnUserProfileSaved.InvokeAsync(result);
                 _toastService.ShowSuccess("Profile was successfully saved!");
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                _toastService.ShowError(e.Message);
                 return;
             }
             finally

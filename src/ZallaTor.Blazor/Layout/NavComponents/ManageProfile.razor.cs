@@ -167,8 +167,9 @@ namespace ZallaTor.Blazor.Layout.NavComponents
                     PasswordRequest = new();
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                js.ShowNotification(JSRuntimeExtensions.NotificationType.Danger, e.Message);
             }
             finally
             {

@@ -43,6 +43,7 @@ namespace ZallaTor.Blazor.Pages.Portal
                     (
                         new UserListComponent.Button("delete", "", "fa-trash-alt")
                     );
+                this.StateHasChanged();
             }
         }
         private void UserListActionClick(UserListComponent.Button button, UserDto user)

@@ -117,8 +117,9 @@ public class LoginPage : ComponentBase
             // Redirect to dashboard
             _nav.NavigateTo("/launch/dashboard");
         }
-        catch (Exception)
+        catch (Exception e)
         {
+            _toastService.ShowError(e.Message);
         }
         finally
         {
