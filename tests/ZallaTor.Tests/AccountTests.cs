@@ -75,12 +75,22 @@ public class AccountTests : PortalTest
         await Do(() => app.Find(".col-3 input").InputAsync(""));
         app.WaitForAssertion(() => Assert.Equal(6, app.FindAll(".col-3 tbody tr").Count));
 
+        Offline = true;
+        Nav.NavigateTo($"launch/account/{Contoso}");
+        app.WaitForAssertion(() => Assert.Contains($"danger: {NoServer}", Notifications));
+        Assert.Empty(app.FindAll(".col .fluent-overlay"));
+        Offline = false;
         Nav.NavigateTo($"launch/account/{Tailspin}");
         app.WaitForAssertion(() => Assert.Equal("Tailspin Toys", app.Find(".col-5 input").GetAttribute("value")));
         app.WaitForAssertion(() => Assert.Contains("Hugo", app.Find(".col .dxbl-grid tbody").TextContent));
         app.WaitForAssertion(() => Assert.NotEmpty(app.FindAll(".webAnalyticGrid tbody tr")));
         await Do(() => app.FindAll(".col-5 select")[0].ChangeAsync("a0000000-0000-0000-0000-000000000002"));
         app.WaitForAssertion(() => Assert.Equal("b0000000-0000-0000-0000-000000000003", app.FindAll(".col-5 select")[1].GetAttribute("value")));
+        string Mapping() => string.Join(",", app.FindAll(".col-5 select").Select(x => x.GetAttribute("value")));
+        await Do(() => app.FindAll(".col-5 select")[0].ChangeAsync("a0000000-0000-0000-0000-000000000004")); // North: no region
+        app.WaitForAssertion(() => Assert.Equal("a0000000-0000-0000-0000-000000000004,,", Mapping()));
+        Assert.Contains("disabled", app.Find(".col-5 button").ClassName);
+        await Do(() => app.FindAll(".col-5 select")[0].ChangeAsync("a0000000-0000-0000-0000-000000000002"));
         await Do(() => app.FindAll(".col-5 select")[1].ChangeAsync("b0000000-0000-0000-0000-000000000004"));
         app.WaitForAssertion(() => Assert.Equal("c0000000-0000-0000-0000-000000000401", app.FindAll(".col-5 select")[2].GetAttribute("value")));
         app.WaitForAssertion(() => Assert.Contains("Disable activity monitoring", app.Find(".col-5 label").TextContent));

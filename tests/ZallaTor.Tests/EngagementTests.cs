@@ -81,6 +81,13 @@ public class EngagementTests : PortalTest
         app.WaitForAssertion(() => Assert.Empty(app.FindAll(".input-container-box ~ .fluent-overlay")));
         await Do(() => app.Find(".input-container-box fluent-text-area").ChangeAsync("Customer called back"));
         app.WaitForAssertion(() => Assert.Equal("Customer called back", app.Find(".input-container-box fluent-text-area").GetAttribute("current-value")));
+        Offline = true;
+        await Do(() => app.Find(".input-container-box fluent-button").ClickAsync(new()));
+        app.WaitForAssertion(() => Assert.Equal(2, Notifications.Count(x => x == $"danger: {NoServer}"))); // the post, then the reload
+        Offline = false;
+        app.WaitForAssertion(() => Assert.Empty(app.FindAll(".input-container-box ~ .fluent-overlay")));
+        await Do(() => app.Find(".input-container-box fluent-text-area").ChangeAsync("Customer called back"));
+        app.WaitForAssertion(() => Assert.Equal("Customer called back", app.Find(".input-container-box fluent-text-area").GetAttribute("current-value")));
         await Do(() => app.Find(".input-container-box fluent-button").ClickAsync(new()));
         app.WaitForAssertion(() => Assert.Equal("Paula Power Customer called back just now",
             string.Join(" ", app.Find(".msg-context").TextContent.Split(' ', '\r', '\n').Where(x => x.Length > 0))));

@@ -3,6 +3,8 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.FluentUI.AspNetCore.Components;
+using Microsoft.JSInterop;
+using ZallaTor.Blazor.Extensions;
 using ZallaTor.Blazor.Layout;
 using ZallaTor.Blazor.Pages.Portal.Components;
 using ZallaTor.Blazor.Services.Interface;
@@ -39,6 +41,8 @@ public class CompanyPage : ComponentBase
     [Inject] private IMarketAreaService _marketAreaService { get; set; }
 
     [Inject] private IAnalyticService _analyticService { get; set; }
+
+    [Inject] private IJSRuntime _js { get; set; }
 
     [Parameter] public EventCallback<CompanyDto> OnCompanyProfileUpdated { get; set; }
 
@@ -456,8 +460,9 @@ public class CompanyPage : ComponentBase
         {
             companies = (await _companyService.GetCompanys())?.OrderBy(x => x.Name).ToList() ?? new List<CompanyDto>();
         }
-        catch (Exception)
+        catch (Exception e)
         {
+            _js.ShowError(e.Message);
         }
         finally
         {
@@ -472,8 +477,17 @@ public class CompanyPage : ComponentBase
         _manageUnmappedCompay.EditCompanyMapping(company);
         _selectedCompanyId = company.Id;
         _companyName = " - " + editCompany.Name;
-        await GetCompayLeads(editCompany.Id);
-        await GetUsersByCompanyId(editCompany.Id);
+        try
+        {
+            await GetCompayLeads(editCompany.Id);
+            await GetUsersByCompanyId(editCompany.Id);
+        }
+        catch (Exception e)
+        {
+            _loadingLeadsBusy = false;
+            _js.ShowError(e.Message);
+            StateHasChanged();
+        }
 
     }
     private bool _loadingCompanyBusy;
@@ -483,7 +497,8 @@ public class CompanyPage : ComponentBase
         customers = new List<CustomerDto>();
 
         _loadingLeadsBusy = true;
-        customers = await _companyService.GetLeadsByCompanyId(companyId) ?? new List<CustomerDto>();
+        var leads = await _companyService.GetLeadsByCompanyId(companyId) ?? new List<CustomerDto>();
+        if (companyId == _selectedCompanyId) customers = leads;
         Grid.AutoFitColumnWidths();
         _loadingLeadsBusy = false;
         StateHasChanged();
@@ -491,7 +506,8 @@ public class CompanyPage : ComponentBase
 
     public async Task GetUsersByCompanyId(Guid companyId)
     {
-        teamList = await _companyService.GetUsersInCompanyById(companyId) ?? new List<UserDto>();
+        var team = await _companyService.GetUsersInCompanyById(companyId) ?? new List<UserDto>();
+        if (companyId == _selectedCompanyId) teamList = team;
         StateHasChanged();
     }
 
@@ -499,7 +515,14 @@ public class CompanyPage : ComponentBase
     {
         if (string.IsNullOrEmpty(search)) return;
         _showUserSearchResult = true;
-        newUserTeamList = await _companyService.GetUsersNotInCompanyById(editCompany.Id, search) ?? new List<UserDto>();
+        try
+        {
+            newUserTeamList = await _companyService.GetUsersNotInCompanyById(editCompany.Id, search) ?? new List<UserDto>();
+        }
+        catch (Exception e)
+        {
+            _js.ShowError(e.Message);
+        }
         StateHasChanged();
     }
 
@@ -509,7 +532,14 @@ public class CompanyPage : ComponentBase
         {
             _showUserSearchResult = false;
             _addUserRebounce.ClearText();
-            teamList = await _companyService.AddSpecialAccount(new(editCompany.Id, user.Id)) ?? new List<UserDto>();
+            try
+            {
+                teamList = await _companyService.AddSpecialAccount(new(editCompany.Id, user.Id)) ?? new List<UserDto>();
+            }
+            catch (Exception e)
+            {
+                _js.ShowError(e.Message);
+            }
             StateHasChanged();
         }
     }

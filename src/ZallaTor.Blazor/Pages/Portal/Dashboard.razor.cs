@@ -9,6 +9,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
+using ZallaTor.Blazor.Extensions;
 using ZallaTor.Blazor.Layout;
 using ZallaTor.Blazor.Pages.Portal.Components;
 using ZallaTor.Blazor.Services.Interface;
@@ -358,6 +359,7 @@ public class Dashboard : ComponentBase
     private async Task LoadLeads()
     {
         _isBusy = true;
+        StateHasChanged();
 
         try
         {
@@ -371,8 +373,9 @@ public class Dashboard : ComponentBase
 
             Grid.AutoFitColumnWidths();
         }
-        catch (Exception)
+        catch (Exception e)
         {
+            _jsruntime.ShowError(e.Message);
         }
         finally
         {

@@ -84,8 +84,9 @@ public partial class EngagementPage : ComponentBase
             var res = await _engagementService.GetEngagementListAsync();
             engagements = res ?? new List<EngagementDto>();
         }
-        catch (Exception)
+        catch (Exception e)
         {
+            _js.ShowError(e.Message);
         }
         finally
         {
@@ -123,14 +124,15 @@ public partial class EngagementPage : ComponentBase
         _isBusy = true;
         try
         {
-            Enum.TryParse<EnumEngagementStatus>(_selectedStatus, out EnumEngagementStatus status);
+            if (!Enum.TryParse<EnumEngagementStatus>(_selectedStatus, out EnumEngagementStatus status)) return;
 
             await _engagementService.UpdateStatus(new EngagementUpdateStatusDto { Id = _engagementEditId!.Value, Status = status });
             _js.ShowSuccess("Engagement status was successfully updated!");
             _eventPublisherService.EngagementUpdate();
         }
-        catch (Exception)
+        catch (Exception e)
         {
+            _js.ShowError(e.Message);
         }
         finally
         {

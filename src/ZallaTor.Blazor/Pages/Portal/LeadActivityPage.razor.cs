@@ -6,6 +6,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.FluentUI.AspNetCore.Components;
+using ZallaTor.Blazor.Extensions;
 using ZallaTor.Blazor.Pages.Portal.Components;
 using ZallaTor.Shared.Dtos;
 
@@ -17,6 +18,7 @@ namespace ZallaTor.Blazor.Pages.Portal;
 public class LeadActivityPage : ComponentBase
 {
     [Inject] private Services.Interface.IAnalyticService _analyticService { get; set; }
+    [Inject] private Microsoft.JSInterop.IJSRuntime _js { get; set; }
     [Parameter] public string Id { get; set; }
 
 
@@ -285,8 +287,9 @@ public class LeadActivityPage : ComponentBase
                 leads = new List<CustomerDto>();
             }
         }
-        catch (Exception)
+        catch (Exception e)
         {
+            _js.ShowError(e.Message);
         }
         finally
         {
@@ -341,8 +344,9 @@ public class LeadActivityPage : ComponentBase
                 leadWebActivities = new List<CustomerWebActivityDto>();
             }
         }
-        catch (Exception)
+        catch (Exception e)
         {
+            _js.ShowError(e.Message);
         }
         finally
         {

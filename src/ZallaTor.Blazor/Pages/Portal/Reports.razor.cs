@@ -263,8 +263,9 @@ public class ReportPageComponent : ComponentBase
             reportHeading = $"{(enumReport == EnumReportType.Weekly ? "Weekly" : "Monthly")} activity report between {startDate.ToShortDateString()} and {endDate.ToShortDateString()}";
             report = data?.OrderByDescending(x => x.CreatedOnUtc).ToList() ?? [];
         }
-        catch (Exception)
+        catch (Exception e)
         {
+            js.ShowError(e.Message);
         }
         finally
         {
@@ -278,10 +279,10 @@ public class ReportPageComponent : ComponentBase
 
     private async Task ExportReport()
     {
-        XLWorkbook workbook = new XLWorkbook();
+        using XLWorkbook workbook = new XLWorkbook();
         workbook.Properties.Author = "Fabrikam";
         workbook.Properties.Title = "Lead Activity Report";
-        workbook.Properties.Subject = "Weekly activity report";
+        workbook.Properties.Subject = $"{(enumReport == EnumReportType.Weekly ? "Weekly" : "Monthly")} activity report";
         var sheet = workbook.Worksheets.Add("Report");
         sheet.Cell(1, 1).Value = reportHeading;
         sheet.Cell(2, 1).Value = "Date";
@@ -320,7 +321,7 @@ public class ReportPageComponent : ComponentBase
             i++;
         }
 
-        MemoryStream excelExportStream = new();
+        using MemoryStream excelExportStream = new();
         workbook.SaveAs(excelExportStream);
 
         await js.DownloadFile("Fabrikam Report.xlsx", excelExportStream);

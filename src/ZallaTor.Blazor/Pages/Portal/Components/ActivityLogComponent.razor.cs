@@ -1,4 +1,6 @@
 using Microsoft.AspNetCore.Components;
+using Microsoft.JSInterop;
+using ZallaTor.Blazor.Extensions;
 using ZallaTor.Blazor.Services.Interface;
 using ZallaTor.Shared.Dtos;
 
@@ -7,6 +9,7 @@ namespace ZallaTor.Blazor.Pages.Portal.Components;
 public partial class ActivityLogComponent : ComponentBase
 {
     [Inject] IAnalyticService _analyticService { get; set; }
+    [Inject] IJSRuntime _js { get; set; }
 
 
     [Parameter] public string Title { get; set; }
@@ -62,9 +65,9 @@ public partial class ActivityLogComponent : ComponentBase
 
             Grid.AutoFitColumnWidths();
         }
-        catch (Exception)
+        catch (Exception e)
         {
-
+            _js.ShowError(e.Message);
         }
         finally
         {

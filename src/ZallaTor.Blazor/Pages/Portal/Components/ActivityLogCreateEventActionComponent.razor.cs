@@ -52,7 +52,7 @@ namespace ZallaTor.Blazor.Pages.Portal.Components
             _isBusy = true;
             try
             {
-                var test = await _engagementService.CreateNewActionType(_newActionTypeName) ?? new List<EngagementActionTypeDto>();
+                var test = await _engagementService.CreateNewActionType(_newActionTypeName);
                 if (test != null)
                 {
                     _actionTypeDtos = test;
@@ -65,6 +65,7 @@ namespace ZallaTor.Blazor.Pages.Portal.Components
             }
             catch (Exception e)
             {
+                _jsRuntime.ShowError(e.Message);
                 return;
             }
             finally
@@ -107,6 +108,7 @@ namespace ZallaTor.Blazor.Pages.Portal.Components
             }
             catch (Exception e)
             {
+                _jsRuntime.ShowError(e.Message);
                 return;
             }
             finally

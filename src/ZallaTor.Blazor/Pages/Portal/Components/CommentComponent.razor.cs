@@ -85,9 +85,9 @@ public partial class CommentComponent : ComponentBase
                 return;
             }
         }
-        catch (Exception)
+        catch (Exception e)
         {
-
+            _js.ShowError(e.Message);
         }
         finally
         {
@@ -133,9 +133,9 @@ public partial class CommentComponent : ComponentBase
             _comments = response ?? [];
             _comments = _comments.OrderByDescending(x => x.DatePosted).ToList();
         }
-        catch (Exception)
+        catch (Exception e)
         {
-
+            _js.ShowError(e.Message);
         }
         finally
         {

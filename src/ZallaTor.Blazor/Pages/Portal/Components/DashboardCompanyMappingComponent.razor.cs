@@ -1,6 +1,8 @@
 using Microsoft.AspNetCore.Components;
 using ZallaTor.Shared.Dtos;
 using ZallaTor.Blazor.Services.Interface;
+using ZallaTor.Blazor.Extensions;
+using Microsoft.JSInterop;
 using DevExpress.Blazor;
 using System;
 using System.Collections.Generic;
@@ -14,6 +16,7 @@ namespace ZallaTor.Blazor.Pages.Portal.Components
         [CascadingParameter(Name = "user-profile")] UserDto profile { get; set; }
         [Inject] IMarketAreaService _marketAreaService { get; set; }
         [Inject] ICompanyService _companyService { get; set; }
+        [Inject] IJSRuntime _js { get; set; }
         private IGrid Grid;
         private bool _isBusy;
         
@@ -43,7 +46,7 @@ namespace ZallaTor.Blazor.Pages.Portal.Components
                 List<CompanyDto>? companies = await _companyService.GetUnmappedCompanys();
                 if (companies != null) unmappedCompanies = companies.OrderBy(x => x.Name).ToList();
             }
-            catch { }
+            catch (Exception e) { _js.ShowError(e.Message); }
             if (profile?.RoleId.ToString() != "5f5849b5-6f5d-4e1f-aa72-33699d8daece") _isBusy = false;
             this.StateHasChanged();
             this.Grid.Reload();

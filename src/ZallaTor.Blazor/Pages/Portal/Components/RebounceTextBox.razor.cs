@@ -53,7 +53,7 @@ namespace ZallaTor.Blazor.Pages.Portal.Components
             }
             DisposeTimer();
             await OnClear.InvokeAsync();
-            SearchValue = String.Empty;
+            searchValue = String.Empty;
             StateHasChanged();
         }
         public void ClearText() 

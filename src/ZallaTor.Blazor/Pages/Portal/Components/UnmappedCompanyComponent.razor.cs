@@ -111,7 +111,7 @@ namespace ZallaTor.Blazor.Pages.Portal.Components
             builder.OpenElement(49, "div");
             builder.AddAttribute(50, "class", SingleInstance ? "col-3 text-end" : "text-end");
             builder.OpenElement(51, "button");
-            builder.AddAttribute(52, "class", "btn btn-sm " + (string.IsNullOrEmpty(_selectedTerritoryId) ? "disabled btn-secondary" : "btn-primary") + " btn-secondary");
+            builder.AddAttribute(52, "class", "btn btn-sm " + (string.IsNullOrEmpty(_selectedTerritoryId) ? "disabled btn-secondary" : "btn-primary"));
             builder.AddAttribute(53, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, UpdateCompanyMapping));
             builder.AddContent(54, " Update ");
             builder.CloseElement();
@@ -219,8 +219,8 @@ namespace ZallaTor.Blazor.Pages.Portal.Components
 
             if (!string.IsNullOrEmpty(_selectedMarketAreaId) && string.IsNullOrEmpty(_selectedRegionId))
             {
-                _selectedRegionId = MarketAreaData.Where(x => x.Id == Company.MarketAreaId).First().Regions.First().Id.ToString();
-                Company.RegionId = Guid.Parse(_selectedRegionId);
+                _selectedRegionId = MarketAreaData.Where(x => x.Id == Company.MarketAreaId).First().Regions.FirstOrDefault()?.Id.ToString() ?? string.Empty;
+                Company.RegionId = string.IsNullOrEmpty(_selectedRegionId) ? Guid.Empty : Guid.Parse(_selectedRegionId);
             }
             OnTerritoryChanged(string.Empty);
 
@@ -234,8 +234,8 @@ namespace ZallaTor.Blazor.Pages.Portal.Components
 
             if (!string.IsNullOrEmpty(_selectedRegionId) && string.IsNullOrEmpty(_selectedTerritoryId))
             {
-                _selectedTerritoryId = MarketAreaData.Where(x => x.Id == Company.MarketAreaId).First().Regions.First(x => x.Id == Company.RegionId).Territories.First().Id.ToString();
-                Company.TerritoryId = Guid.Parse(_selectedTerritoryId);
+                _selectedTerritoryId = MarketAreaData.Where(x => x.Id == Company.MarketAreaId).First().Regions.First(x => x.Id == Company.RegionId).Territories.FirstOrDefault()?.Id.ToString() ?? string.Empty;
+                Company.TerritoryId = string.IsNullOrEmpty(_selectedTerritoryId) ? Guid.Empty : Guid.Parse(_selectedTerritoryId);
             }
 
 
@@ -261,8 +261,9 @@ namespace ZallaTor.Blazor.Pages.Portal.Components
                 _js.ShowSuccess($"Company profile was successfully mapped!");
                 await OnSuccessfullMapped.InvokeAsync();
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                _js.ShowError(e.Message);
                 return;
             }
             finally
