@@ -13,7 +13,7 @@ namespace ZallaTor.Blazor.Layout
         [Inject] private IUserService _userService { get; set; }
         public bool ToggleCollapse { get; set; }
         private UserDto profile = new UserDto();
-        private EngagementStatisticDto engementStatistic = new EngagementStatisticDto();
+        private EngagementStatisticDto engagementStatistic = new EngagementStatisticDto();
 
         protected override async Task OnInitializedAsync()
         {
@@ -29,7 +29,7 @@ namespace ZallaTor.Blazor.Layout
         {
             var statistic = await _engagementService.GetStatisticAsync();
 
-            engementStatistic = statistic ?? new EngagementStatisticDto();
+            engagementStatistic = statistic ?? new EngagementStatisticDto();
             StateHasChanged();
         }
 

@@ -223,7 +223,7 @@ public class CompanyPage : ComponentBase
         builder.AddComponentParameter(136, "SingleInstance", true);
         builder.AddComponentParameter(137, "MarketAreaData", marketArea);
         builder.AddComponentParameter(138, "OnSuccessfullMapped", EventCallback.Factory.Create(this, () => OnCompanyProfileUpdated.InvokeAsync(editCompany)));
-        builder.AddComponentReferenceCapture(139, component => _manageUnmappedCompay = (UnmappedCompanyComponent)component);
+        builder.AddComponentReferenceCapture(139, component => _manageUnmappedCompany = (UnmappedCompanyComponent)component);
         builder.CloseComponent();
         builder.CloseElement();
 
@@ -417,7 +417,7 @@ public class CompanyPage : ComponentBase
         customers = new List<CustomerDto>();
         teamList = new List<UserDto>();
         editCompany = new CompanyDto();
-        _manageUnmappedCompay.EditCompanyMapping(editCompany);
+        _manageUnmappedCompany.EditCompanyMapping(editCompany);
         if (Guid.TryParse(companyId, out var id))
         {
             var company = companies.Where(x => x.Id == id).FirstOrDefault();
@@ -432,7 +432,7 @@ public class CompanyPage : ComponentBase
     }
 
 
-    private UnmappedCompanyComponent _manageUnmappedCompay = new();
+    private UnmappedCompanyComponent _manageUnmappedCompany = new();
 
     private RebounceTextBox _addUserRebounce = new();
 
@@ -474,12 +474,12 @@ public class CompanyPage : ComponentBase
     private async void EditCompany(CompanyDto company)
     {
         editCompany = company;
-        _manageUnmappedCompay.EditCompanyMapping(company);
+        _manageUnmappedCompany.EditCompanyMapping(company);
         _selectedCompanyId = company.Id;
         _companyName = " - " + editCompany.Name;
         try
         {
-            await GetCompayLeads(editCompany.Id);
+            await GetCompanyLeads(editCompany.Id);
             await GetUsersByCompanyId(editCompany.Id);
         }
         catch (Exception e)
@@ -492,7 +492,7 @@ public class CompanyPage : ComponentBase
     }
     private bool _loadingCompanyBusy;
     private bool _loadingLeadsBusy;
-    private async Task GetCompayLeads(Guid companyId)
+    private async Task GetCompanyLeads(Guid companyId)
     {
         customers = new List<CustomerDto>();
 

@@ -57,14 +57,14 @@ public partial class EngagementPage : ComponentBase
     {
         if (firstRender)
         {
-            await GetstatusTypes();
+            await GetStatusTypes();
             if (engagements.Count == 0)
             {
                 await GetEngagementList();
             }
         }
     }
-    private async Task GetstatusTypes()
+    private async Task GetStatusTypes()
     {
         string tags = await _engagementService.GetEngagementStatusTypes();
         if (string.IsNullOrEmpty(tags))

@@ -277,10 +277,10 @@ public class LeadActivityPage : ComponentBase
         try
         {
             _loadingLeadBusy = true;
-            var selectedLeads = await _analyticService.GetLeads();
-            if (selectedLeads is not null)
+            var loadedLeads = await _analyticService.GetLeads();
+            if (loadedLeads is not null)
             {
-                leads = selectedLeads;
+                leads = loadedLeads;
             }
             else
             {
@@ -334,10 +334,10 @@ public class LeadActivityPage : ComponentBase
         _loadingWebActivities = true;
         try
         {
-            var selectedLeads = await _analyticService.GetLeadsWebActivities(selectedLead.CustomerId ?? 0);
-            if (selectedLeads is not null)
+            var webActivities = await _analyticService.GetLeadsWebActivities(selectedLead.CustomerId ?? 0);
+            if (webActivities is not null)
             {
-                leadWebActivities = selectedLeads;
+                leadWebActivities = webActivities;
             }
             else
             {

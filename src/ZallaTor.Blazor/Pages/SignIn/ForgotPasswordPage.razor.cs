@@ -17,7 +17,7 @@ namespace ZallaTor.Blazor.Pages.SignIn;
 public class ForgotPasswordPage : ComponentBase
 {
     [Inject] private NavigationManager _nav { get; set; }
-    [Inject] private IAuthService _userService { get; set; }
+    [Inject] private IAuthService _authService { get; set; }
     [Inject] private IJSRuntime _jsruntime { get; set; }
         
     [SupplyParameterFromQuery] [Parameter] public string resetToken { get; set; }
@@ -170,7 +170,7 @@ public class ForgotPasswordPage : ComponentBase
    
         _isBusy = true;
         status = "Validating token ... please wait";
-        var resp = await _userService.ValidatePasswordResetToken(resetToken);
+        var resp = await _authService.ValidatePasswordResetToken(resetToken);
         _isBusy = false;
         if (resp != null)
         {
@@ -187,7 +187,7 @@ public class ForgotPasswordPage : ComponentBase
     
     private async Task SubmitPasswordResetRequest()
     {
-        // end user is trying to submit reset _password request
+        // end user is trying to submit reset password request
         var isValidEmail = Fns.ValidateEmail(email);
         if (!isValidEmail)
         {
@@ -197,7 +197,7 @@ public class ForgotPasswordPage : ComponentBase
         }
         
         _isBusy = true;
-        var resp = await _userService.RequestPasswordReset(email);
+        var resp = await _authService.RequestPasswordReset(email);
         _isBusy = false;
         if (resp is { Status: true })
         {
@@ -220,7 +220,7 @@ public class ForgotPasswordPage : ComponentBase
         }
 
         _isBusy = true;
-        var resp = await _userService.ResetPassword(model);
+        var resp = await _authService.ResetPassword(model);
         _isBusy = false;
 
         if (resp == null)

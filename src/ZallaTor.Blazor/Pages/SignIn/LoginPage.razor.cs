@@ -19,7 +19,7 @@ public class LoginPage : ComponentBase
     [Inject] private NavigationManager _nav { get; set; }
     [Inject] private IStorage _storageService { get; set; }
     [Inject] private IToastService _toastService { get; set; }
-    [Inject] private IAuthService _userService { get; set; }
+    [Inject] private IAuthService _authService { get; set; }
 
     bool _isBusy = false;
     
@@ -98,7 +98,7 @@ public class LoginPage : ComponentBase
         try
         {
             _isBusy = true;
-            var result = await _userService.SignIn(model);
+            var result = await _authService.SignIn(model);
             if (result == null)
             {
                 return;

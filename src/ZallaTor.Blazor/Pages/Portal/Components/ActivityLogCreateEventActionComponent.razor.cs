@@ -52,10 +52,10 @@ namespace ZallaTor.Blazor.Pages.Portal.Components
             _isBusy = true;
             try
             {
-                var test = await _engagementService.CreateNewActionType(_newActionTypeName);
-                if (test != null)
+                var actionTypes = await _engagementService.CreateNewActionType(_newActionTypeName);
+                if (actionTypes != null)
                 {
-                    _actionTypeDtos = test;
+                    _actionTypeDtos = actionTypes;
 
                     _addNewActionType = false;
                     _newActionTypeName = string.Empty; 

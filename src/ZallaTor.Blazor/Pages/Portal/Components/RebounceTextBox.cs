@@ -20,7 +20,7 @@ namespace ZallaTor.Blazor.Pages.Portal.Components
             __builder.AddAttribute(5, "Value", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(SearchValue));
             __builder.AddAttribute(6, "ValueChanged", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback<string>>(EventCallback.Factory.Create<string>(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredBindSetter(__value => { SearchValue = __value; return Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.InvokeAsynchronousDelegate(HandleClear); }, SearchValue), SearchValue))));
             __builder.AddAttribute(7, "ValueExpression", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Linq.Expressions.Expression<System.Func<System.String>>>(() => SearchValue));
-            __builder.AddComponentReferenceCapture(8, __value => searchTest = (Microsoft.FluentUI.AspNetCore.Components.FluentSearch)__value);
+            __builder.AddComponentReferenceCapture(8, __value => searchBox = (Microsoft.FluentUI.AspNetCore.Components.FluentSearch)__value);
             __builder.CloseComponent();
         }
     }

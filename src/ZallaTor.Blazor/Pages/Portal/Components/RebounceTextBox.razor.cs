@@ -10,8 +10,8 @@ namespace ZallaTor.Blazor.Pages.Portal.Components
         [Parameter] public EventCallback OnClear { get; set; }
         [Parameter] public string Id { get; set; }
         [Parameter] public string Label { get; set; } = "";
-        [Parameter] public int RebouseRate { get; set; } = 400;
-        private Microsoft.FluentUI.AspNetCore.Components.FluentSearch searchTest;
+        [Parameter] public int RebounceRate { get; set; } = 400;
+        private Microsoft.FluentUI.AspNetCore.Components.FluentSearch searchBox;
         private string searchValue = string.Empty;
         private string SearchValue
         {
@@ -23,7 +23,7 @@ namespace ZallaTor.Blazor.Pages.Portal.Components
                     searchValue = value;
                     DisposeTimer();
 
-                    timer = new Timer(RebouseRate);
+                    timer = new Timer(RebounceRate);
                     timer.Elapsed += TimerElapsed_TickAsync;
                     timer.Enabled = true;
                     timer.Start();
