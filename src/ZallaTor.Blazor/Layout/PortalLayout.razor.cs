@@ -18,8 +18,7 @@ namespace ZallaTor.Blazor.Layout
         protected override async Task OnInitializedAsync()
         {
 
-            var data = await _userService.GetCurrentUser();
-            profile = data ?? new UserDto();
+            profile = await _userService.GetCurrentUser() ?? new UserDto();
             await GetEngagementStatistic();
             _eventPublisherService.OnEngagementUpdated += OnEngagementEvent;
 
@@ -27,9 +26,7 @@ namespace ZallaTor.Blazor.Layout
 
         private async Task GetEngagementStatistic()
         {
-            var statistic = await _engagementService.GetStatisticAsync();
-
-            engagementStatistic = statistic ?? new EngagementStatisticDto();
+            engagementStatistic = await _engagementService.GetStatisticAsync() ?? new EngagementStatisticDto();
             StateHasChanged();
         }
 

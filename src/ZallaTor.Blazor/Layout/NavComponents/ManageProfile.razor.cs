@@ -107,8 +107,8 @@ namespace ZallaTor.Blazor.Layout.NavComponents
             builder.AddAttribute(12, "class", "d-flex justify-content-end");
             builder.OpenComponent<FluentButton>(13);
             builder.AddComponentParameter(14, "Disabled", _isBusy);
-            builder.AddComponentParameter(15, "Appearance", (Appearance?)Appearance.Accent);
-            builder.AddComponentParameter(16, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, new Action(ChangePassword)));
+            builder.AddComponentParameter(15, "Appearance", Appearance.Accent);
+            builder.AddComponentParameter(16, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, ChangePassword));
             builder.AddAttribute(17, "ChildContent", (RenderFragment)(buttonBuilder => buttonBuilder.AddContent(0, " Submit ")));
             builder.CloseComponent();
             builder.CloseElement();
@@ -118,9 +118,9 @@ namespace ZallaTor.Blazor.Layout.NavComponents
             builder.AddMarkupContent(18, "\r\n                            \r\n                            ");
             builder.OpenComponent<FluentOverlay>(19);
             builder.AddComponentParameter(20, "Dismissable", false);
-            builder.AddComponentParameter(21, "Opacity", (double?)0.4);
+            builder.AddComponentParameter(21, "Opacity", 0.4);
             builder.AddComponentParameter(22, "Visible", _isBusy);
-            builder.AddComponentParameter(23, "VisibleChanged", EventCallback.Factory.Create<bool>(this, new Action<bool>(value => _isBusy = value)));
+            builder.AddComponentParameter(23, "VisibleChanged", EventCallback.Factory.Create<bool>(this, value => _isBusy = value));
             builder.AddAttribute(24, "ChildContent", (RenderFragment)(overlayBuilder =>
             {
                 overlayBuilder.OpenComponent<FluentProgressRing>(0);
@@ -137,7 +137,7 @@ namespace ZallaTor.Blazor.Layout.NavComponents
             builder.AddMarkupContent(1, "<td>" + label + "</td>\r\n                                        ");
             builder.OpenElement(2, "td");
             builder.OpenComponent<FluentTextField>(3);
-            builder.AddComponentParameter(4, "TextFieldType", (TextFieldType?)TextFieldType.Password);
+            builder.AddComponentParameter(4, "TextFieldType", TextFieldType.Password);
             builder.AddComponentParameter(5, "Class", "w-100");
             builder.AddComponentParameter(6, "Value", value);
             builder.AddComponentParameter(7, "ValueChanged", EventCallback.Factory.Create<string>(this, setValue));

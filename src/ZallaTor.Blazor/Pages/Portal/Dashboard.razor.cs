@@ -310,7 +310,7 @@ public class Dashboard : ComponentBase
                 cardBuilder.OpenElement(193, "div");
                 cardBuilder.AddAttribute(194, "class", "text-end");
                 cardBuilder.OpenComponent<DxButton>(195);
-                cardBuilder.AddComponentParameter(196, "SizeMode", (SizeMode?)SizeMode.Small);
+                cardBuilder.AddComponentParameter(196, "SizeMode", SizeMode.Small);
                 cardBuilder.AddComponentParameter(197, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, HideLeadDetail));
                 cardBuilder.AddAttribute(198, "ChildContent", (RenderFragment)(buttonBuilder =>
                 {

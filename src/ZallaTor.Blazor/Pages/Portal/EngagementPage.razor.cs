@@ -43,7 +43,7 @@ public partial class EngagementPage : ComponentBase
             EngagementId = EngagementId.Trim();
             if (Guid.TryParse(EngagementId, out Guid guid))
             {
-                _engagementEditId = Guid.Parse(EngagementId);
+                _engagementEditId = guid;
                 _selectedStatus = engagements.Where(x => x.Id == _engagementEditId.Value).FirstOrDefault()?.Status.ToString() ?? string.Empty;
             }
         }
@@ -81,8 +81,7 @@ public partial class EngagementPage : ComponentBase
         StateHasChanged();
         try
         {
-            var res = await _engagementService.GetEngagementListAsync();
-            engagements = res ?? new List<EngagementDto>();
+            engagements = await _engagementService.GetEngagementListAsync() ?? new List<EngagementDto>();
         }
         catch (Exception e)
         {

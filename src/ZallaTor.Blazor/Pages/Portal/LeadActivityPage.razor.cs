@@ -186,7 +186,7 @@ public class LeadActivityPage : ComponentBase
 
         builder.OpenComponent<FluentOverlay>(41);
         builder.AddAttribute(42, "Dismissable", false);
-        builder.AddAttribute(43, "Opacity", (double?)0.4);
+        builder.AddAttribute(43, "Opacity", 0.4);
         builder.AddAttribute(44, "Visible", _loadingLeadBusy);
         builder.AddAttribute(45, "VisibleChanged", EventCallback.Factory.Create<bool>(this, value => _loadingLeadBusy = value));
         builder.AddAttribute(46, "ChildContent", (RenderFragment)(overlay =>

@@ -52,7 +52,7 @@ public class ReportPageComponent : ComponentBase
         __builder.AddComponentParameter(14, "Class", "p-2 m-0");
         __builder.AddAttribute(15, "ChildContent", (RenderFragment)((__builder2) => {
 
-            if ((int)enumReport == 0)
+            if (enumReport == EnumReportType.Weekly)
             {
                 __builder2.OpenComponent<FluentCalendar>(16);
                 __builder2.AddComponentParameter(17, "DisabledDateFunc", new Func<DateTime, bool>(DisabledDay));

@@ -46,7 +46,7 @@ public class ForgotPasswordPage : ComponentBase
 
         builder.OpenComponent<FluentOverlay>(65);
         builder.AddComponentParameter(66, "Dismissable", false);
-        builder.AddComponentParameter(67, "Opacity", (double?)0.4);
+        builder.AddComponentParameter(67, "Opacity", 0.4);
         builder.AddComponentParameter(68, "Visible", _isBusy);
         builder.AddComponentParameter(69, "VisibleChanged", EventCallback.Factory.Create<bool>(this, value => _isBusy = value));
         builder.AddAttribute(70, "ChildContent", (RenderFragment)(overlay =>

@@ -82,7 +82,7 @@ public class LoginPage : ComponentBase
 
         form.OpenComponent<FluentOverlay>(36);
         form.AddComponentParameter(37, "Dismissable", false);
-        form.AddComponentParameter(38, "Opacity", (double?)0.4);
+        form.AddComponentParameter(38, "Opacity", 0.4);
         form.AddComponentParameter(39, "Visible", _isBusy);
         form.AddComponentParameter(40, "VisibleChanged", EventCallback.Factory.Create<bool>(this, value => _isBusy = value));
         form.AddAttribute(41, "ChildContent", (RenderFragment)(overlay =>

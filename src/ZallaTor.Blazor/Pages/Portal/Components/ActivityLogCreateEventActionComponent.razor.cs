@@ -33,11 +33,9 @@ namespace ZallaTor.Blazor.Pages.Portal.Components
 
         protected override async Task OnInitializedAsync()
         {
-            var tmp = await _userService.GetUsers();
-            _users = tmp ?? new List<UserDto>();
+            _users = await _userService.GetUsers() ?? new List<UserDto>();
 
-            var action = await _engagementService.GetEngagementActionsAsync();
-            _actionTypeDtos = action ?? new List<EngagementActionTypeDto>();
+            _actionTypeDtos = await _engagementService.GetEngagementActionsAsync() ?? new List<EngagementActionTypeDto>();
         }
 
         private async void CreateActionType()

@@ -30,8 +30,7 @@ namespace ZallaTor.Blazor.Pages.Portal.Components
         }
         private async Task GetMarketData() 
         {
-            List<MarketAreaDto>? res = await _marketAreaService.GetMarketAreaAsync();
-            marketAreas = res ?? new List<MarketAreaDto>();
+            marketAreas = await _marketAreaService.GetMarketAreaAsync() ?? new List<MarketAreaDto>();
         }
         private List<MarketAreaDto> marketAreas = new();
         private List<CompanyDto> unmappedCompanies = new();

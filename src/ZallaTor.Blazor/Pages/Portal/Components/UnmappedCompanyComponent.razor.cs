@@ -118,7 +118,7 @@ namespace ZallaTor.Blazor.Pages.Portal.Components
             builder.AddMarkupContent(55, "\r\n            ");
             builder.OpenComponent<FluentOverlay>(56);
             builder.AddComponentParameter(57, "Dismissable", false);
-            builder.AddComponentParameter(58, "Opacity", (double?)0.4);
+            builder.AddComponentParameter(58, "Opacity", 0.4);
             builder.AddComponentParameter(59, "Visible", _isbusy);
             builder.AddComponentParameter(60, "VisibleChanged", EventCallback.Factory.Create<bool>(this, value =>
             {
