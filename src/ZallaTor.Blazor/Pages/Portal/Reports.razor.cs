@@ -1,7 +1,6 @@
 using ClosedXML.Excel;
 using DevExpress.Blazor;
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.CompilerServices;
 using Microsoft.FluentUI.AspNetCore.Components;
 using Microsoft.JSInterop;
 using ZallaTor.Blazor.Extensions;
@@ -57,29 +56,29 @@ public class ReportPageComponent : ComponentBase
                 __builder2.OpenComponent<FluentCalendar>(16);
                 __builder2.AddComponentParameter(17, "DisabledDateFunc", new Func<DateTime, bool>(DisabledDay));
                 __builder2.AddComponentParameter(18, "SelectDatesHover", new Func<DateTime, IEnumerable<DateTime>>(SelectOneWeek));
-                __builder2.AddComponentParameter(19, "SelectMode", RuntimeHelpers.TypeCheck<CalendarSelectMode>(CalendarSelectMode.Range));
-                __builder2.AddComponentParameter(20, "SelectedDates", RuntimeHelpers.TypeCheck<IEnumerable<DateTime>>(WeeklySelectedDates));
-                __builder2.AddComponentParameter(21, "SelectedDatesChanged", EventCallback.Factory.Create(this, RuntimeHelpers.CreateInferredEventCallback(this, __value => WeeklySelectedDates = __value, WeeklySelectedDates)));
+                __builder2.AddComponentParameter(19, "SelectMode", CalendarSelectMode.Range);
+                __builder2.AddComponentParameter(20, "SelectedDates", WeeklySelectedDates);
+                __builder2.AddComponentParameter(21, "SelectedDatesChanged", EventCallback.Factory.Create<IEnumerable<DateTime>>(this, value => WeeklySelectedDates = value));
                 __builder2.CloseComponent();
             }
             else
             {
                 __builder2.OpenComponent<FluentCalendar>(22);
-                __builder2.AddComponentParameter(23, "View", RuntimeHelpers.TypeCheck<CalendarViews>(CalendarViews.Months));
+                __builder2.AddComponentParameter(23, "View", CalendarViews.Months);
                 __builder2.AddComponentParameter(24, "Style", "height: 230px;");
-                __builder2.AddComponentParameter(25, "Value", RuntimeHelpers.TypeCheck<Nullable<DateTime>>(SelectedMonth));
-                __builder2.AddComponentParameter(26, "ValueChanged", EventCallback.Factory.Create(this, RuntimeHelpers.CreateInferredEventCallback(this, __value => SelectedMonth = __value, SelectedMonth)));
-                __builder2.AddComponentParameter(27, "ValueExpression", RuntimeHelpers.TypeCheck<Expression<Func<Nullable<DateTime>>>>(() => SelectedMonth));
-                __builder2.AddComponentParameter(28, "PickerMonth", RuntimeHelpers.TypeCheck<DateTime>(PickerMonth));
-                __builder2.AddComponentParameter(29, "PickerMonthChanged", EventCallback.Factory.Create(this, RuntimeHelpers.CreateInferredEventCallback(this, __value => PickerMonth = __value, PickerMonth)));
+                __builder2.AddComponentParameter(25, "Value", SelectedMonth);
+                __builder2.AddComponentParameter(26, "ValueChanged", EventCallback.Factory.Create<DateTime?>(this, value => SelectedMonth = value));
+                __builder2.AddComponentParameter(27, "ValueExpression", (Expression<Func<DateTime?>>)(() => SelectedMonth));
+                __builder2.AddComponentParameter(28, "PickerMonth", PickerMonth);
+                __builder2.AddComponentParameter(29, "PickerMonthChanged", EventCallback.Factory.Create<DateTime>(this, value => PickerMonth = value));
                 __builder2.CloseComponent();
             }
 
             __builder2.OpenComponent<FluentOverlay>(30);
-            __builder2.AddComponentParameter(31, "Dismissable", RuntimeHelpers.TypeCheck<bool>(false));
-            __builder2.AddComponentParameter(32, "Opacity", RuntimeHelpers.TypeCheck<Nullable<double>>(0.4));
-            __builder2.AddComponentParameter(33, "Visible", RuntimeHelpers.TypeCheck<bool>(_isbusy));
-            __builder2.AddComponentParameter(34, "VisibleChanged", EventCallback.Factory.Create(this, RuntimeHelpers.CreateInferredEventCallback(this, __value => _isbusy = __value, _isbusy)));
+            __builder2.AddComponentParameter(31, "Dismissable", false);
+            __builder2.AddComponentParameter(32, "Opacity", 0.4);
+            __builder2.AddComponentParameter(33, "Visible", _isbusy);
+            __builder2.AddComponentParameter(34, "VisibleChanged", EventCallback.Factory.Create<bool>(this, value => _isbusy = value));
             __builder2.CloseComponent();
 
         }));
@@ -89,13 +88,13 @@ public class ReportPageComponent : ComponentBase
         __builder.OpenElement(36, "div");
         __builder.AddAttribute(37, "class", "d-flex justify-content-end pt-4");
         __builder.OpenComponent<FluentProgressRing>(38);
-        __builder.AddComponentParameter(39, "Visible", RuntimeHelpers.TypeCheck<bool>(_isbusy));
+        __builder.AddComponentParameter(39, "Visible", _isbusy);
         __builder.CloseComponent();
         __builder.AddMarkupContent(40, "\r\n                ");
         __builder.OpenComponent<FluentButton>(41);
-        __builder.AddComponentParameter(42, "Disabled", RuntimeHelpers.TypeCheck<bool>(_isbusy));
+        __builder.AddComponentParameter(42, "Disabled", _isbusy);
         __builder.AddComponentParameter(43, "Class", "ps-3");
-        __builder.AddComponentParameter(44, "Appearance", RuntimeHelpers.TypeCheck<Nullable<Microsoft.FluentUI.AspNetCore.Components.Appearance>>(Microsoft.FluentUI.AspNetCore.Components.Appearance.Accent));
+        __builder.AddComponentParameter(44, "Appearance", Appearance.Accent);
         __builder.AddComponentParameter(45, "OnClick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, GetActivityReport));
         __builder.AddAttribute(46, "ChildContent", (RenderFragment)((__builder2) => {
             __builder2.AddContent(47, "Prepare ");
@@ -115,12 +114,12 @@ public class ReportPageComponent : ComponentBase
         __builder.AddAttribute(56, "style", "overflow-y:scroll");
 
         __builder.OpenComponent<DxLoadingPanel>(57);
-        __builder.AddComponentParameter(58, "IsContentBlocked", RuntimeHelpers.TypeCheck<bool>(true));
-        __builder.AddComponentParameter(59, "ApplyBackgroundShading", RuntimeHelpers.TypeCheck<bool>(true));
-        __builder.AddComponentParameter(60, "IndicatorAreaVisible", RuntimeHelpers.TypeCheck<bool>(false));
+        __builder.AddComponentParameter(58, "IsContentBlocked", true);
+        __builder.AddComponentParameter(59, "ApplyBackgroundShading", true);
+        __builder.AddComponentParameter(60, "IndicatorAreaVisible", false);
         __builder.AddComponentParameter(61, "Text", "Fetching Data...");
-        __builder.AddComponentParameter(62, "Visible", RuntimeHelpers.TypeCheck<bool>(_isbusy));
-        __builder.AddComponentParameter(63, "VisibleChanged", EventCallback.Factory.Create(this, RuntimeHelpers.CreateInferredEventCallback(this, __value => _isbusy = __value, _isbusy)));
+        __builder.AddComponentParameter(62, "Visible", _isbusy);
+        __builder.AddComponentParameter(63, "VisibleChanged", EventCallback.Factory.Create<bool>(this, value => _isbusy = value));
         __builder.AddAttribute(64, "ChildContent", (RenderFragment)((__builder2) => {
 
             __builder2.OpenComponent<DxGrid>(65);
@@ -129,16 +128,16 @@ public class ReportPageComponent : ComponentBase
             __builder2.AddComponentParameter(68, "ShowGroupPanel", true);
             __builder2.AddComponentParameter(69, "AutoExpandAllGroupRows", true);
             __builder2.AddComponentParameter(70, "AllowSelectRowByClick", true);
-            __builder2.AddComponentParameter(71, "FilterMenuButtonDisplayMode", RuntimeHelpers.TypeCheck<GridFilterMenuButtonDisplayMode>(GridFilterMenuButtonDisplayMode.Always));
-            __builder2.AddComponentParameter(72, "ColumnResizeMode", RuntimeHelpers.TypeCheck<GridColumnResizeMode>(GridColumnResizeMode.NextColumn));
-            __builder2.AddComponentParameter(73, "PageSize", RuntimeHelpers.TypeCheck<int>(10));
+            __builder2.AddComponentParameter(71, "FilterMenuButtonDisplayMode", GridFilterMenuButtonDisplayMode.Always);
+            __builder2.AddComponentParameter(72, "ColumnResizeMode", GridColumnResizeMode.NextColumn);
+            __builder2.AddComponentParameter(73, "PageSize", 10);
             __builder2.AddComponentParameter(74, "HighlightRowOnHover", true);
             __builder2.AddAttribute(75, "Columns", (RenderFragment)((__builder3) => {
                 __builder3.OpenComponent<DxGridDataColumn>(76);
                 __builder3.AddComponentParameter(77, "FieldName", "CreatedOnUtc");
                 __builder3.AddComponentParameter(78, "Caption", "Event Date");
                 __builder3.AddComponentParameter(79, "Width", "120px");
-                __builder3.AddComponentParameter(80, "MinWidth", RuntimeHelpers.TypeCheck<int>(120));
+                __builder3.AddComponentParameter(80, "MinWidth", 120);
                    __builder3.CloseComponent();
                    __builder3.AddMarkupContent(81, "\r\n                        ");
                    __builder3.OpenComponent<DxGridDataColumn>(82);
@@ -160,7 +159,7 @@ public class ReportPageComponent : ComponentBase
                    __builder3.AddComponentParameter(95, "FieldName", "ActionType");
                    __builder3.AddComponentParameter(96, "Caption", "Action");
                    __builder3.AddComponentParameter(97, "Width", "140px");
-                   __builder3.AddComponentParameter(98, "MinWidth", RuntimeHelpers.TypeCheck<int>(120));
+                   __builder3.AddComponentParameter(98, "MinWidth", 120);
                    __builder3.CloseComponent();
                    __builder3.AddMarkupContent(99, "\r\n                        ");
                    __builder3.OpenComponent<DxGridDataColumn>(100);
@@ -178,7 +177,7 @@ public class ReportPageComponent : ComponentBase
                    __builder3.AddComponentParameter(110, "FieldName", "ProductManufacturerName");
                    __builder3.AddComponentParameter(111, "Caption", "Manufacturer");
                    __builder3.AddComponentParameter(112, "Width", "180px");
-                   __builder3.AddComponentParameter(113, "MinWidth", RuntimeHelpers.TypeCheck<int>(180));
+                   __builder3.AddComponentParameter(113, "MinWidth", 180);
                    __builder3.CloseComponent();
                }));
             __builder2.AddComponentReferenceCapture(114, (__value) => Grid = (DxGrid)__value);
@@ -202,7 +201,7 @@ public class ReportPageComponent : ComponentBase
             __builder2.AddMarkupContent(127, "\r\n                    ");
             __builder2.OpenComponent<FluentButton>(128);
             __builder2.AddComponentParameter(129, "Disabled", string.IsNullOrEmpty(reportHeading));
-            __builder2.AddComponentParameter(130, "Appearance", RuntimeHelpers.TypeCheck<Nullable<Microsoft.FluentUI.AspNetCore.Components.Appearance>>(Microsoft.FluentUI.AspNetCore.Components.Appearance.Accent));
+            __builder2.AddComponentParameter(130, "Appearance", Appearance.Accent);
             __builder2.AddComponentParameter(131, "OnClick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, ExportReport));
             __builder2.AddAttribute(132, "ChildContent", (RenderFragment)((__builder3) => {
                 __builder3.AddContent(133, "Download Report");

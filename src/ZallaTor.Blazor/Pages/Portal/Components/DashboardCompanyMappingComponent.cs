@@ -37,21 +37,21 @@ namespace ZallaTor.Blazor.Pages.Portal.Components
                 __builder2.CloseElement();
                 __builder2.AddMarkupContent(16, "\r\n        ");
                 __builder2.OpenComponent(17, typeof(DevExpress.Blazor.DxLoadingPanel));
-                __builder2.AddAttribute(18, "IsContentBlocked", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
-                __builder2.AddAttribute(19, "ApplyBackgroundShading", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
-                __builder2.AddAttribute(20, "IndicatorAreaVisible", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(false));
+                __builder2.AddAttribute(18, "IsContentBlocked", true);
+                __builder2.AddAttribute(19, "ApplyBackgroundShading", true);
+                __builder2.AddAttribute(20, "IndicatorAreaVisible", false);
                 __builder2.AddAttribute(21, "Text", "Fetching Data...");
-                __builder2.AddAttribute(22, "Visible", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(_isBusy));
-                __builder2.AddAttribute(23, "VisibleChanged", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback<bool>>(EventCallback.Factory.Create<bool>(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => _isBusy = __value, _isBusy))));
+                __builder2.AddAttribute(22, "Visible", _isBusy);
+                __builder2.AddAttribute(23, "VisibleChanged", EventCallback.Factory.Create<bool>(this, value => _isBusy = value));
                 __builder2.AddAttribute(24, "ChildContent", (RenderFragment)((__builder3) =>
                 {
                     __builder3.OpenComponent(25, typeof(DevExpress.Blazor.DxGrid));
-                    __builder3.AddAttribute(26, "Data", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<object>(unmappedCompanies));
+                    __builder3.AddAttribute(26, "Data", unmappedCompanies);
                     __builder3.AddAttribute(27, "AllowSelectRowByClick", true);
-                    __builder3.AddAttribute(28, "FilterMenuButtonDisplayMode", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<DevExpress.Blazor.GridFilterMenuButtonDisplayMode>(GridFilterMenuButtonDisplayMode.Always));
-                    __builder3.AddAttribute(29, "ColumnResizeMode", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<DevExpress.Blazor.GridColumnResizeMode>(DevExpress.Blazor.GridColumnResizeMode.NextColumn));
-                    __builder3.AddAttribute(30, "PageSize", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Int32>(80));
-                    __builder3.AddAttribute(31, "TextWrapEnabled", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(false));
+                    __builder3.AddAttribute(28, "FilterMenuButtonDisplayMode", GridFilterMenuButtonDisplayMode.Always);
+                    __builder3.AddAttribute(29, "ColumnResizeMode", DevExpress.Blazor.GridColumnResizeMode.NextColumn);
+                    __builder3.AddAttribute(30, "PageSize", 80);
+                    __builder3.AddAttribute(31, "TextWrapEnabled", false);
                     __builder3.AddAttribute(32, "HighlightRowOnHover", true);
                     __builder3.AddAttribute(33, "Columns", (RenderFragment)((__builder4) =>
                     {
@@ -62,7 +62,7 @@ namespace ZallaTor.Blazor.Pages.Portal.Components
                         __builder4.OpenComponent(37, typeof(DevExpress.Blazor.DxGridDataColumn));
                         __builder4.AddAttribute(38, "FieldName", "Name");
                         __builder4.AddAttribute(39, "Caption", "Company");
-                        __builder4.AddAttribute(40, "MinWidth", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Int32>(120));
+                        __builder4.AddAttribute(40, "MinWidth", 120);
                         __builder4.CloseComponent();
                         __builder4.AddMarkupContent(41, "\r\n                    ");
                         __builder4.OpenComponent(42, typeof(DevExpress.Blazor.DxGridDataColumn));
@@ -88,16 +88,16 @@ namespace ZallaTor.Blazor.Pages.Portal.Components
                         __builder4.OpenComponent(58, typeof(DevExpress.Blazor.DxGridDataColumn));
                         __builder4.AddAttribute(59, "FieldName", "Id");
                         __builder4.AddAttribute(60, "Caption", " ");
-                        __builder4.AddAttribute(61, "MinWidth", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Int32>(550));
+                        __builder4.AddAttribute(61, "MinWidth", 550);
                         __builder4.AddAttribute(62, "Width", "550");
                         __builder4.AddAttribute(63, "CellDisplayTemplate", (RenderFragment<GridDataColumnCellDisplayTemplateContext>)((GridDataColumnCellDisplayTemplateContext context) => (__builder5) =>
                         {
                             __builder5.OpenElement(64, "div");
                             CompanyDto company = unmappedCompanies.Where(x => x.Id == (Guid)context.Value).First();
                             __builder5.OpenComponent(65, typeof(ZallaTor.Blazor.Pages.Portal.Components.UnmappedCompanyComponent));
-                            __builder5.AddAttribute(66, "MarketAreaData", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<List<MarketAreaDto>>(marketAreas));
-                            __builder5.AddAttribute(67, "OnSuccessfullMapped", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(EventCallback.Factory.Create(this, GetUnmappedCompanies)));
-                            __builder5.AddAttribute(68, "Company", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<ZallaTor.Shared.Dtos.CompanyDto>(company));
+                            __builder5.AddAttribute(66, "MarketAreaData", marketAreas);
+                            __builder5.AddAttribute(67, "OnSuccessfullMapped", EventCallback.Factory.Create(this, GetUnmappedCompanies));
+                            __builder5.AddAttribute(68, "Company", company);
                             __builder5.CloseComponent();
                             __builder5.CloseElement();
                         }));

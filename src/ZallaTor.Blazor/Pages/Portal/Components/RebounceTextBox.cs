@@ -14,12 +14,12 @@ namespace ZallaTor.Blazor.Pages.Portal.Components
         {
             __builder.OpenComponent(0, typeof(Microsoft.FluentUI.AspNetCore.Components.FluentSearch));
             __builder.AddAttribute(1, "oninput", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.ChangeEventArgs>(this, (e) => { SearchValue = e.Value?.ToString(); }));
-            __builder.AddAttribute(2, "Placeholder", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(Label));
+            __builder.AddAttribute(2, "Placeholder", Label);
             __builder.AddAttribute(3, "AutoComplete", "off");
-            __builder.AddAttribute(4, "Id", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(Id));
-            __builder.AddAttribute(5, "Value", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(SearchValue));
-            __builder.AddAttribute(6, "ValueChanged", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback<string>>(EventCallback.Factory.Create<string>(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredBindSetter(__value => { SearchValue = __value; return Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.InvokeAsynchronousDelegate(HandleClear); }, SearchValue), SearchValue))));
-            __builder.AddAttribute(7, "ValueExpression", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Linq.Expressions.Expression<System.Func<System.String>>>(() => SearchValue));
+            __builder.AddAttribute(4, "Id", Id);
+            __builder.AddAttribute(5, "Value", SearchValue);
+            __builder.AddAttribute(6, "ValueChanged", EventCallback.Factory.Create<string>(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredBindSetter(__value => { SearchValue = __value; return Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.InvokeAsynchronousDelegate(HandleClear); }, SearchValue), SearchValue)));
+            __builder.AddAttribute(7, "ValueExpression", (System.Linq.Expressions.Expression<Func<string>>)(() => SearchValue));
             __builder.AddComponentReferenceCapture(8, __value => searchBox = (Microsoft.FluentUI.AspNetCore.Components.FluentSearch)__value);
             __builder.CloseComponent();
         }
