@@ -328,7 +328,7 @@ public class Dashboard : ComponentBase
             builder.CloseComponent();
             builder.CloseElement();
         }
-        else if (profile?.RoleId.ToString() != "5f5849b5-6f5d-4e1f-aa72-33699d8daece")
+        else if (profile?.RoleId != RoleIds.All[RoleEnums.MANUFACTURER])
         {
             builder.OpenElement(203, "div");
             builder.AddAttribute(204, "class", "col-lg-12 mt-3");

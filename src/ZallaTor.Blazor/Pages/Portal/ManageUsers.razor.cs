@@ -5,6 +5,7 @@ using ZallaTor.Blazor.Services.Interface;
 using ZallaTor.Blazor.Services;
 using ZallaTor.Services.Interface;
 using ZallaTor.Shared.Dtos;
+using ZallaTor.Shared.Enums;
 using ZallaTor.Blazor.Pages.Portal.Components;
 
 namespace ZallaTor.Blazor.Pages.Portal
@@ -64,7 +65,7 @@ namespace ZallaTor.Blazor.Pages.Portal
             this.StateHasChanged();
         }
         private string GetRegionManagerName(Guid regionId){
-            var manager = users.Where(x => x.RegionId == regionId && x.RoleId == Guid.Parse("6d3ed8cf-8164-49d6-94eb-d912a19a357b")).FirstOrDefault();
+            var manager = users.Where(x => x.RegionId == regionId && x.RoleId == RoleIds.All[RoleEnums.RSM]).FirstOrDefault();
             if (manager != null)
             {
                 return manager.FirstName + " "+ manager.LastName;

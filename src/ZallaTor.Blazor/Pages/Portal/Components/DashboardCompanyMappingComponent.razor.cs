@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Components;
 using ZallaTor.Shared.Dtos;
+using ZallaTor.Shared.Enums;
 using ZallaTor.Blazor.Services.Interface;
 using ZallaTor.Blazor.Extensions;
 using Microsoft.JSInterop;
@@ -36,7 +37,7 @@ namespace ZallaTor.Blazor.Pages.Portal.Components
         private List<CompanyDto> unmappedCompanies = new();
         private async Task GetUnmappedCompanies()
         {
-            if (profile?.RoleId.ToString() != "5f5849b5-6f5d-4e1f-aa72-33699d8daece") _isBusy = true; 
+            if (profile?.RoleId != RoleIds.All[RoleEnums.MANUFACTURER]) _isBusy = true; 
             try
             {
                 unmappedCompanies = new List<CompanyDto>();
@@ -46,7 +47,7 @@ namespace ZallaTor.Blazor.Pages.Portal.Components
                 if (companies != null) unmappedCompanies = companies.OrderBy(x => x.Name).ToList();
             }
             catch (Exception e) { _js.ShowError(e.Message); }
-            if (profile?.RoleId.ToString() != "5f5849b5-6f5d-4e1f-aa72-33699d8daece") _isBusy = false;
+            if (profile?.RoleId != RoleIds.All[RoleEnums.MANUFACTURER]) _isBusy = false;
             this.StateHasChanged();
             this.Grid.Reload();
             this.Grid.AutoFitColumnWidths();

@@ -3,6 +3,7 @@ using System.Net;
 using Microsoft.AspNetCore.Components;
 using ZallaTor.Blazor.Services.Interface;
 using ZallaTor.Shared.Dtos;
+using ZallaTor.Shared.Enums;
 
 using Extensions = ZallaTor.Shared.Extensions;
 
@@ -71,14 +72,14 @@ public partial class UserListComponent : ComponentBase
 
     private string GetRegionName(Guid roleId, Guid regionId, Guid marketId)
     {
-        if (roleId == Guid.Parse("47d5c1bb-5d31-4211-bf79-f34d57a3ff2c"))
+        if (roleId == RoleIds.All[RoleEnums.BD])
         {
             var regionName = marketArea.Where(x => x.Id == marketId).FirstOrDefault()?.Name;
 
             return $"<span class='badge badge-subtle-secondary me-2'>{WebUtility.HtmlEncode(regionName)}</span>";
         }
 
-        if (roleId == Guid.Parse("5e746774-70ff-4575-b731-1d7c498dc89a"))
+        if (roleId == RoleIds.All[RoleEnums.PowerUser])
         {
             return "-";
         }
@@ -91,7 +92,7 @@ public partial class UserListComponent : ComponentBase
 
     private string GetRegionManagerName(Guid regionId)
     {
-        var regionManager = Users.Where(x => x.RegionId == regionId && x.RoleId == Guid.Parse("6d3ed8cf-8164-49d6-94eb-d912a19a357b")).FirstOrDefault();
+        var regionManager = Users.Where(x => x.RegionId == regionId && x.RoleId == RoleIds.All[RoleEnums.RSM]).FirstOrDefault();
 
         if (regionManager is not null)
         {
